@@ -1,0 +1,22 @@
+namespace App6.Droid {
+    
+    
+    /// <summary>
+    ///  Defines all symbolic names for Android resources.
+    ///  This class is generated and can not be edited
+    /// </summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.0.5")]
+    public partial class Resource {
+        
+        public partial class Style {
+            
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
+            }
+        }
+    }
+}
+#pragma warning restore 1591
