@@ -7,6 +7,7 @@ using Xamarin.Forms.PlatformConfiguration;
 
 using Plugin.Media;
 using Plugin.Media.Abstractions;
+using static App6.GlobalneVarijable;
 
 namespace App6
 {

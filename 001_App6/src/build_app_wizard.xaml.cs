@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using Xamarin.Forms;
-using PARadiniPRAlgoritmi.Modeli;
 using Xamarin.Forms.Xaml;
 
 namespace App6
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class build_app_wizard : CarouselPage
     {
         private Button btnNextTab1;
@@ -28,11 +26,10 @@ namespace App6
         private Label lblParametriNaziv;
         private Button btnBackTab3;
         private Button btnProjSave;
-
-        public build_app_wizard()
-        {
-            InitializeComponent();
-        }
+        private Entry entry1, entry2, entry3, entry4, entry5;
+        private Button btnImg1, btnImg2, btnImg3, btnImg4, btnImg5, btnImg6, btnImg7, btnImg8, btnImg9, btnImg10, btnImg11, btnImg12, btnImg13, btnImg14, btnImg15;
+        private Entry entryLink1, entryLink2, entryLink3, entryLink4, entryLink5, entryLink6, entryLink7, entryLink8, entryLink9, entryLink10;
+        private Editor editorImg1, editorImg2, editorImg3, editorImg4, editorImg5, editorImg6, editorImg7, editorImg8, editorImg9, editorImg10, editorImg11, editorImg12, editorImg13, editorImg14, editorImg15;
 
         private void InitializeComponent()
         {

@@ -3,10 +3,10 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using ZXing.Net.Mobile.Forms;
 using SQLite;
-using Xamarin.Forms.DataGrid;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Xamarin.Forms.Xaml;
+using static App6.GlobalneVarijable;
 
 namespace App6
 {
