@@ -6,6 +6,79 @@ namespace App6.Droid
 	
 	public partial class Resource
 	{
+		public partial class Drawable
+		{
+			
+			// aapt resource value: 0x7f070000
+			public const int perform10001 = 2131165184;
+			
+			// aapt resource value: 0x7f070001
+			public const int perform10003 = 2131165185;
+			
+			// aapt resource value: 0x7f070002
+			public const int Skyonline = 2131165186;
+			
+			static Drawable()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable()
+			{
+			}
+		}
+		
+		public partial class Id
+		{
+			
+			// aapt resource value: 0x7f0a0000
+			public const int PlayPaus = 2131361792;
+			
+			// aapt resource value: 0x7f0a0001
+			public const int txtnotificationclock = 2131361793;
+			
+			static Id()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id()
+			{
+			}
+		}
+		
+		public partial class Layout
+		{
+			
+			// aapt resource value: 0x7f0d0000
+			public const int notification = 2131558400;
+			
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout()
+			{
+			}
+		}
+		
+		public partial class Mipmap
+		{
+			
+			// aapt resource value: 0x7f0f0000
+			public const int icon = 2131689472;
+			
+			static Mipmap()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Mipmap()
+			{
+			}
+		}
+		
 		public partial class Styleable
 		{
 			

@@ -5,7 +5,6 @@ namespace App6.Droid {
     ///  Defines all symbolic names for Android resources.
     ///  This class is generated and can not be edited
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.0.5")]
     public partial class Resource {
         
         public partial class Style {
