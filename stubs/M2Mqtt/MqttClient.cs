@@ -4,6 +4,7 @@ using System.Buffers;
 using System.Linq;
 using System.Net.Security;
 using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using MQTTnet;
 using MQTTnet.Protocol;
 using uPLibrary.Networking.M2Mqtt.Messages;
@@ -26,7 +27,8 @@ namespace uPLibrary.Networking.M2Mqtt
             if (secure)
                 options.WithTlsOptions(o =>
                 {
-                    o.UseTls().WithSslProtocols(sslProtocol == MqttSslProtocols.TLSv1_2 ? SslProtocols.Tls12 : SslProtocols.None);
+                    o.UseTls().WithRevocationMode(X509RevocationMode.NoCheck)
+                        .WithSslProtocols(sslProtocol == MqttSslProtocols.TLSv1_2 ? SslProtocols.Tls12 : SslProtocols.None);
                     if (userCertificateValidationCallback != null)
                         o.WithCertificateValidationHandler(e => userCertificateValidationCallback(this, e.Certificate, e.Chain, e.SslPolicyErrors));
                     if (userCertificateSelectionCallback != null)
@@ -65,7 +67,15 @@ namespace uPLibrary.Networking.M2Mqtt
             if (willFlag)
                 options.WithWillTopic(willTopic).WithWillPayload(willMessage).WithWillRetain(willRetain)
                     .WithWillQualityOfServiceLevel((MqttQualityOfServiceLevel)willQosLevel);
-            return (byte)client.ConnectAsync(options.Build()).GetAwaiter().GetResult().ResultCode;
+            return client.ConnectAsync(options.Build()).GetAwaiter().GetResult().ResultCode switch
+            {
+                MqttClientConnectResultCode.Success => 0,
+                MqttClientConnectResultCode.UnsupportedProtocolVersion => 1,
+                MqttClientConnectResultCode.ClientIdentifierNotValid => 2,
+                MqttClientConnectResultCode.ServerUnavailable => 3,
+                MqttClientConnectResultCode.BadUserNameOrPassword => 4,
+                _ => 5,
+            };
         }
 
         public ushort Subscribe(string[] topics, byte[] qosLevels)
