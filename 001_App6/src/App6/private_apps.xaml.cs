@@ -87,7 +87,7 @@ namespace App6
         public private_apps()
         {
             InitializeComponent();
-            listApps.RefreshCommand = new Command(async () =>
+            listApps.RefreshCommand = new Xamarin.Forms.Command(async () =>
             {
                 sinc _sinc = new sinc();
                 System.Threading.Tasks.Task.Run(async () => { await _sinc.sincAllAppsAsync(""); }).Wait();
