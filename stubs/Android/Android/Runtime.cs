@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Runtime: the members the Resource designer parts call.
+// Stand-in for Mono.Android's Android.Runtime: the resource designer attribute and the GeneratedEnum marker.
 using System;
 
 namespace Android.Runtime
@@ -15,8 +15,9 @@ namespace Android.Runtime
     {
         public static void UpdateIdValues() { }
     }
-}
 
-namespace Android.App { public class Activity : Java.Lang.Object { } }
-namespace Android.Content { public class Context : Java.Lang.Object { } }
-namespace Android.Widget { public class Toast : Java.Lang.Object { } }
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public class GeneratedEnumAttribute : Attribute
+    {
+    }
+}
