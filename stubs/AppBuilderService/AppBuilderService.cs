@@ -76,7 +76,7 @@ public sealed class AppBuilderService : IDisposable
         string user = f["username"], answer = "OK";
         if (!string.IsNullOrEmpty(user) && !accounts.ContainsKey(user)) answer = "user-";
         else if (!string.IsNullOrEmpty(user) && accounts[user] != f["password"]) answer = "pass-";
-        else lock (apps) apps.Add(new App(Guid.NewGuid().ToString("N").Substring(0, 8), f["name"], f["description"], "1", f["icon"], "0", f["xml"], f["dbQuery"], f["dbStructure"], user ?? ""));
+        else lock (apps) apps.Add(new App(Guid.NewGuid().ToString("N").Substring(0, 8), f["name"].ToString(), f["description"].ToString(), "1", f["icon"].ToString(), "0", f["xml"].ToString(), f["dbQuery"].ToString(), f["dbStructure"].ToString(), user ?? ""));
         Console.WriteLine($"wizard: {f["name"]} ({user}) -> {answer}");
         return answer;
     }
