@@ -51,7 +51,7 @@ namespace App6
                 TextColor = Color.White,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(0, 20, 0, 0),
-                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             });
             introStack.Children.Add(new Label
             {
@@ -59,7 +59,7 @@ namespace App6
                 TextColor = Color.White,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(0, 5, 0, 20),
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Small, typeof(Label))
             });
             introStack.Children.Add(new Image
             {
@@ -74,7 +74,7 @@ namespace App6
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(10, 20, 10, 0),
-                FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Default, typeof(Label))
             });
             introStack.Children.Add(new Label
             {
@@ -84,7 +84,7 @@ namespace App6
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(10, 5, 10, 0),
-                FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Default, typeof(Label))
             });
             introStack.Children.Add(new Label
             {
@@ -94,7 +94,7 @@ namespace App6
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(10, 5, 10, 0),
-                FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Default, typeof(Label))
             });
             introStack.Children.Add(new Label
             {
@@ -104,7 +104,7 @@ namespace App6
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(10, 5, 10, 20),
-                FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Default, typeof(Label))
             });
             var introNextColumn = new StackLayout { Orientation = StackOrientation.Vertical, HorizontalOptions = LayoutOptions.FillAndExpand };
             introNextColumn.Children.Add(btnNextTab1);
@@ -134,7 +134,7 @@ namespace App6
                 TextColor = Color.White,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(0, 20, 0, 20),
-                FontSize = Device.GetNamedSize(NamedSize.Title, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Title, typeof(Label))
             });
             templateStack.Children.Add(btnWiz1);
             templateStack.Children.Add(btnWiz2);
@@ -173,7 +173,7 @@ namespace App6
                 Image = "imgdown.png",
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Text = "Project icon",
-                FontSize = Device.GetNamedSize(NamedSize.Caption, typeof(Button)),
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Caption, typeof(Button)),
                 TextColor = Color.Gray,
                 CornerRadius = 10,
                 WidthRequest = 150,
@@ -185,7 +185,7 @@ namespace App6
             tbUsername = new Entry
             {
                 Placeholder = "Enter your username",
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Entry)),
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Small, typeof(Entry)),
                 TextColor = Color.Gainsboro,
                 PlaceholderColor = Color.Gainsboro,
                 IsEnabled = false,
@@ -194,7 +194,7 @@ namespace App6
             tbPassword = new Entry
             {
                 Placeholder = "Enter your password",
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Entry)),
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Small, typeof(Entry)),
                 TextColor = Color.Gainsboro,
                 PlaceholderColor = Color.Gainsboro,
                 IsPassword = true,
@@ -211,7 +211,7 @@ namespace App6
                 TextColor = Color.White,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(0, 20, 0, 20),
-                FontSize = Device.GetNamedSize(NamedSize.Title, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Title, typeof(Label))
             });
             parametersStack.Children.Add(tbName);
             parametersStack.Children.Add(tbDescription);
@@ -223,7 +223,7 @@ namespace App6
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalTextAlignment = TextAlignment.Center,
                 Margin = new Thickness(20, 20, 20, 20),
-                FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Default, typeof(Label))
             });
 
             var accountGrid = new Grid
@@ -240,7 +240,7 @@ namespace App6
                 Text = "I have account",
                 TextColor = Color.White,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
-                FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)),
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Default, typeof(Label)),
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.End
             }, 0, 0);
@@ -281,7 +281,7 @@ namespace App6
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HorizontalTextAlignment = TextAlignment.Center,
                 Margin = new Thickness(0, 20, 0, 20),
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Small, typeof(Label))
             };
             StackGlavni = new StackLayout { BackgroundColor = background, Margin = new Thickness(20, 0, 20, 0) };
             StackGlavni.Children.Add(lblParametriNaziv);
@@ -326,7 +326,7 @@ namespace App6
                 Image = image,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Text = text,
-                FontSize = Device.GetNamedSize(NamedSize.Caption, typeof(Button)),
+                FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Caption, typeof(Button)),
                 TextColor = Color.Gray,
                 CornerRadius = 10,
                 WidthRequest = 200,
