@@ -153,7 +153,7 @@ namespace Android.App
             for (int i = 0; i < (items?.Length ?? 0); i++)
                 text.Append($"\n  ({i}) {items[i]}");
             var shown = buttons.Values.Where(b => b.Button.Visibility == ViewStates.Visible).Select(b => $"[{b.Button.Text}]" + (b.Button.Enabled ? "" : " (disabled)"));
-            return text.Append("\n  " + string.Join(" ", shown)).ToString();
+            return (shown.Any() ? text.Append("\n  " + string.Join(" ", shown)) : text).ToString();
         }
 
         internal override string Answer(string what)

@@ -286,7 +286,7 @@ namespace AndroidHost
             return null;
         }
 
-        public string Text(string name) => Ui(() => (Activity.FindViewById(Id(name)) as TextView)?.Text ?? throw new HostException($"{name} shows no text."));
+        public string Text(string name) => Ui(() => Activity.FindViewById(Id(name)) is View view ? (view as TextView)?.Text ?? view.Describe() : throw new HostException($"This screen has no {name}."));
 
         public string Screen() => Ui(() =>
         {
