@@ -19,7 +19,9 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Theme { get; set; }
+        public string Icon { get; set; }
         public bool MainLauncher { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
     }
 

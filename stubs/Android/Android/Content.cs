@@ -14,7 +14,7 @@ using AndroidHost;
 
 namespace Android.Content
 {
-    public abstract class Context : Java.Lang.Object
+    public abstract partial class Context : Java.Lang.Object
     {
         public const string InputMethodService = "input_method";
 
@@ -24,7 +24,7 @@ namespace Android.Content
 
         public string GetString(int resId) => Resources.GetString(resId);
 
-        public Java.Lang.Object GetSystemService(string name) => name == InputMethodService ? Host.Keyboard : null;
+        public Java.Lang.Object GetSystemService(string name) => name == InputMethodService ? Host.Keyboard : name == NotificationService ? new Android.App.NotificationManager(this) : null;
     }
 
     public class ContextWrapper : Context

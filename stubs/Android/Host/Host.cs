@@ -27,7 +27,7 @@ namespace AndroidHost
     public class Host : IDisposable
     {
         public const string Help = "Actions: tap ID | tap listView GROUP [CHILD] | tap dialog BUTTON|ITEM | long ID | long dialog ITEM | type ID|dialog TEXT"
-            + " | scan TEXT | back | show | text ID | wait TEXT | stop | restart | quit";
+            + " | scan TEXT | back | show | text ID | wait TEXT | stop | restart | quit | tap notification [ID] | Forms pages: tap TEXT | type NAME TEXT | pick PATH | refresh";
         static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly Thread ui;
@@ -56,6 +56,7 @@ namespace AndroidHost
         public Exception Crash { get; private set; }
         internal InputMethodManager Keyboard { get; } = new InputMethodManager();
         internal View Focused { get; set; }
+        internal XElement Manifest => manifest;
         internal string PreferencesPath => Path.Combine(DataDir, "shared_prefs", $"{manifest?.Attribute("package")?.Value ?? "app"}_preferences.xml");
 
         public IReadOnlyList<string> Shown { get { lock (shown) return shown.ToList(); } }
@@ -96,6 +97,7 @@ namespace AndroidHost
             dialogs.Clear();
             contextMenu = null;
             stopped = false;
+            Application.Attach(this, activityType.Assembly);
             Activity = (Activity)Activator.CreateInstance(activityType);
             Activity.Create(this, state);
         }
@@ -127,6 +129,9 @@ namespace AndroidHost
                 case "show": Out?.WriteLine(lastScreen = Screen()); return;
                 case "text": Out?.WriteLine(Text(target)); return;
                 case "wait": WaitFor(() => Saw(rest) || Screen().Contains(rest), rest); return;
+                case "tap" or "type" or "back" or "pick" or "refresh" when target != "notification" && Activity is Xamarin.Forms.Platform.Android.FormsAppCompatActivity forms:
+                    Until(() => Blocked() ?? forms.Act(verb, rest));
+                    break;
                 case "stop": Stop(); break;
                 case "restart": Restart(); break;
                 case "tap": Until(() => Tap(target, argument)); break;
@@ -180,6 +185,8 @@ namespace AndroidHost
 
         string Tap(string name, string argument)
         {
+            if (name == "notification")
+                return NotificationManager.Tap(this, argument);
             if (Blocked() != null)
                 return Blocked();
             if (name == "dialog")
@@ -294,6 +301,7 @@ namespace AndroidHost
                 return stopped ? "(stopped: 'restart' brings it back)" : "(no activity)";
             var screen = new StringBuilder($"== {Activity.GetType().FullName}\n");
             Activity.Describe(screen);
+            NotificationManager.Shade(this, screen);
             if (Keyboard.Shown)
                 screen.AppendLine("  (keyboard shown)");
             if (contextMenu != null)

@@ -4,6 +4,7 @@ using Android.OS;
 using App6.MainPage;
 using Xamarin.Forms;     
 
+[assembly: Dependency(typeof(App6.Droid.AndroidServiceHelper))]
 namespace App6.Droid
 {
     class AndroidServiceHelper : IAndroidService

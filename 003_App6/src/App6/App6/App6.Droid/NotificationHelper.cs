@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Content.Res;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(App6.Droid.NotificationHelper))]
 namespace App6.Droid
 {
     class NotificationHelper : INotification
