@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Android.App;
 using Android.Content;
@@ -18,7 +17,7 @@ namespace Android.App
     {
     }
 
-    public enum StartCommandResult { NotSticky = 2, Sticky = 1 }
+    public enum StartCommandResult { Sticky = 1 }
 
     [Flags]
     public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
@@ -61,7 +60,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { UpdateCurrent = 134217728, Immutable = 67108864 }
+    public enum PendingIntentFlags { Immutable = 67108864 }
 
     public class PendingIntent : Java.Lang.Object
     {
