@@ -180,7 +180,7 @@ namespace App6
                 HeightRequest = 150,
                 Margin = new Thickness(0, 20, 0, 20)
             };
-            cbHaveAccount = new CheckBox { IsChecked = false };
+            cbHaveAccount = new CheckBox { IsChecked = false, StyleId = "cbHaveAccount" };
             cbHaveAccount.CheckedChanged += OnCheckedChangedHaveAccount;
             tbUsername = new Entry
             {
