@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's notifications (Android.App, RemoteViews, ImageView) and AndroidX.Core.App's NotificationCompat: posted notifications are shown by the host as text and their clickable views tapped.
+// Stand-in for Mono.Android's notifications (Android.App, RemoteViews, ImageView, the Android.Appwidget namespace) and AndroidX.Core.App's NotificationCompat: posted notifications are shown by the host as text and their clickable views tapped.
 using System;
 using System.Collections.Generic;
 using System.Linq;
