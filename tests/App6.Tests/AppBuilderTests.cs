@@ -97,6 +97,9 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
         Assert.IsType<NavigationPage>(Application.Current.MainPage);
         Assert.IsType<home>(FormsHost.CurrentPage);
         Assert.Contains("Button [My private apps]", Screen);
+
+        FormsHost.Tap("Build app wizard");
+        Assert.IsType<build_app_wizard>(((NavigationPage)Application.Current.MainPage).CurrentPage);
     }
 
     [Fact]

@@ -17,6 +17,8 @@ namespace App6
             Title = "Plus app builder";
             BackgroundColor = Color.FromHex("#39424A");
 
+            Button btnWizard = new Button { Text = "Build app wizard", BackgroundColor = Color.FromHex("#474E54"), TextColor = Color.White };
+            btnWizard.Clicked += async (s, e) => await Navigation.PushAsync(new build_app_wizard());
             Button btnPrivateApps = new Button { Text = "My private apps", BackgroundColor = Color.FromHex("#474E54"), TextColor = Color.White };
             btnPrivateApps.Clicked += async (s, e) => await Navigation.PushAsync(new private_apps());
 
@@ -26,6 +28,7 @@ namespace App6
                 {
                     Children =
                     {
+                        btnWizard,
                         btnPrivateApps,
                         new Label { Text = "Shortcuts", TextColor = Color.White },
                         stackShortcut
