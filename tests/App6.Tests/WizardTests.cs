@@ -178,6 +178,7 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
         FormsHost.Type("editorImg2", "Second");
 
         Assert.Equal("Project successfully created!", Build());
+        Assert.Contains("<event> ON CLICK|OPEN LINK||+|https://one.example/a|||</event>", Rows(name).Single().xml);
         Assert.Equal(
             "== " + name + " ==\n" +
             "Image #img1 picture 3 bytes @10,10 240x300\n" +
