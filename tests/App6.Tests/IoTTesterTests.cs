@@ -162,6 +162,14 @@ namespace App6.Tests
             host.Do("long toolbar");
             host.Do("tap menu_iot_connect");
             host.WaitFor(() => Count("Toast: Device is connected.") == 2 && hub.Devices["phone1"].Connected, "the reconnection");
+
+            PickModel("thermostat1");
+            host.Do("long toolbar");
+            host.Do("tap menu_iot_disconnect");
+            host.WaitFor(() => Count("Toast: Device is disconnected.") == 2, "the second disconnection");
+            host.Do("long toolbar");
+            host.Do("tap menu_iot_connect_modelid");
+            host.WaitFor(() => Count("Toast: Device is connected.") == 3 && hub.Devices["phone1"].ModelId == Model, "the reconnection with the model id");
         }
 
         [Fact]
