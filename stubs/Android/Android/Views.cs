@@ -49,11 +49,7 @@ namespace Android.Views
         public void SetPadding(int left, int top, int right, int bottom) => Padding = (left, top, right, bottom);
         public void RequestLayout() { }
 
-        public bool RequestFocus()
-        {
-            Context.Host.Focused = this;
-            return true;
-        }
+        public bool RequestFocus() => IsShown && Enabled;
 
         internal virtual View Find(int id) => Id == id ? this : null;
 

@@ -55,7 +55,6 @@ namespace AndroidHost
         public Activity Activity { get; private set; }
         public Exception Crash { get; private set; }
         internal InputMethodManager Keyboard { get; } = new InputMethodManager();
-        internal View Focused { get; set; }
         internal XElement Manifest => manifest;
         internal string PreferencesPath => Path.Combine(DataDir, "shared_prefs", $"{manifest?.Attribute("package")?.Value ?? "app"}_preferences.xml");
 
