@@ -737,76 +737,20 @@ namespace App6
         }
         async Task funcSpremiWizardProjektAsyncImg2(string swizard_tip, string sNazivApp_)
         {
-            Button[] btnImg = { btnImg1, btnImg2, btnImg3, btnImg4, btnImg5, btnImg6 };
-            Entry[] entryLink = { entryLink1, entryLink2, entryLink3, entryLink4, entryLink5, entryLink6 };
-            Editor[] editorImg = { editorImg1, editorImg2, editorImg3, editorImg4, editorImg5, editorImg6 };
-            int heightTop = 10;
-            string sxml = "<form>";
-            sxml += "<background>rgb(255, 255, 255)</background>";
-            sxml += "<event>-</event>";
-            for (int i = 0; i < btnImg.Length; i++)
-            {
-                if (string.IsNullOrEmpty(btnImg[i].ClassId))
-                {
-                    continue;
-                }
-                sxml += "<IMG>" +
-                        "<name>img" + (i + 1) + "</name>" +
-                        "<src>" + btnImg[i].ClassId + "</src>" +
-                        "<fit>natural</fit>" +
-                        "<left>10px</left>" +
-                        "<top>" + heightTop + "px</top>" +
-                        "<width>240px</width>" +
-                        "<height>300px</height>" +
-                        "<event> ON CLICK|OPEN LINK||+|" + entryLink[i].Text + "|||</event>" +
-                        "<zIndex> " + (101 + 2 * i) + "</zIndex>" +
-                        "</IMG>";
-                sxml += "<LABEL>" +
-                        "<name>LABEL" + (i + 1) + "</name>" +
-                        "<text>" + editorImg[i].Text + "</text>" +
-                        "<left>10px</left>" +
-                        "<top>" + (heightTop + 310) + "px</top>" +
-                        "<textcolor>rgb(129, 129, 129)</textcolor>" +
-                        "<width>240px</width>" +
-                        "<height>75px</height>" +
-                        "<event> undefined</event>" +
-                        "<zIndex> " + (102 + 2 * i) + "</zIndex>" +
-                        "</LABEL>";
-                heightTop += 400;
-            }
-            sxml += "</form>";
-            if (sxml != "")
-            {
-                Task.Run(async () =>
-                {
-                    await AjaxPostProjekt(sNazivApp_, sxml, "", "");
-                }).Wait();
-                if (sBuildProjMsg == "user-")
-                {
-                    DisplayAlert("Warning", "Username does not exists!", "Ok");
-                }
-                else if (sBuildProjMsg == "pass-")
-                {
-                    DisplayAlert("Warning", "Password is incorrect!", "Ok");
-                }
-                else if (sBuildProjMsg == "OK")
-                {
-                    DisplayAlert("Message", "Project successfully created!", "Ok");
-                    sinc sinc_ = new sinc();
-                    Task.Run(async () =>
-                    {
-                        await sinc_.sincAllAppsAsync("");
-                    }).Wait();
-                    home myapp = new home();
-                    await Navigation.PushAsync(myapp);
-                }
-            }
+            await funcSpremiWizardProjektAsyncSlike(sNazivApp_, new[] { btnImg1, btnImg2, btnImg3, btnImg4, btnImg5, btnImg6 },
+                new[] { editorImg1, editorImg2, editorImg3, editorImg4, editorImg5, editorImg6 },
+                new[] { entryLink1, entryLink2, entryLink3, entryLink4, entryLink5, entryLink6 });
         }
         async Task funcSpremiWizardProjektAsyncImg3(string swizard_tip, string sNazivApp_)
         {
-            Button[] btnImg = { btnImg1, btnImg2, btnImg3, btnImg4, btnImg5, btnImg6, btnImg7, btnImg8, btnImg9, btnImg10, btnImg11, btnImg12, btnImg13, btnImg14, btnImg15 };
-            Editor[] editorImg = { editorImg1, editorImg2, editorImg3, editorImg4, editorImg5, editorImg6, editorImg7, editorImg8, editorImg9, editorImg10, editorImg11, editorImg12, editorImg13, editorImg14, editorImg15 };
+            await funcSpremiWizardProjektAsyncSlike(sNazivApp_, new[] { btnImg1, btnImg2, btnImg3, btnImg4, btnImg5, btnImg6, btnImg7, btnImg8, btnImg9, btnImg10, btnImg11, btnImg12, btnImg13, btnImg14, btnImg15 },
+                new[] { editorImg1, editorImg2, editorImg3, editorImg4, editorImg5, editorImg6, editorImg7, editorImg8, editorImg9, editorImg10, editorImg11, editorImg12, editorImg13, editorImg14, editorImg15 },
+                null);
+        }
+        async Task funcSpremiWizardProjektAsyncSlike(string sNazivApp_, Button[] btnImg, Editor[] editorImg, Entry[] entryLink)
+        {
             int left = 10;
+            int top = 10;
             string sxml = "<form>";
             sxml += "<background>rgb(255, 255, 255)</background>";
             sxml += "<event>-</event>";
@@ -821,51 +765,55 @@ namespace App6
                         "<src>" + btnImg[i].ClassId + "</src>" +
                         "<fit>natural</fit>" +
                         "<left>" + left + "px</left>" +
-                        "<top>10px</top>" +
+                        "<top>" + top + "px</top>" +
                         "<width>240px</width>" +
                         "<height>300px</height>" +
-                        "<event> undefined</event>" +
+                        "<event>" + (entryLink != null ? " ON CLICK|OPEN LINK||+|" + entryLink[i].Text + "|||" : " undefined") + "</event>" +
                         "<zIndex> " + (101 + 2 * i) + "</zIndex>" +
                         "</IMG>";
                 sxml += "<LABEL>" +
                         "<name>LABEL" + (i + 1) + "</name>" +
                         "<text>" + editorImg[i].Text + "</text>" +
                         "<left>" + left + "px</left>" +
-                        "<top>320px</top>" +
+                        "<top>" + (top + 310) + "px</top>" +
                         "<textcolor>rgb(129, 129, 129)</textcolor>" +
                         "<width>240px</width>" +
                         "<height>75px</height>" +
                         "<event> undefined</event>" +
                         "<zIndex> " + (102 + 2 * i) + "</zIndex>" +
                         "</LABEL>";
-                left += 260;
+                if (entryLink != null)
+                {
+                    top += 400;
+                }
+                else
+                {
+                    left += 260;
+                }
             }
             sxml += "</form>";
-            if (sxml != "")
+            Task.Run(async () =>
             {
+                await AjaxPostProjekt(sNazivApp_, sxml, "", "");
+            }).Wait();
+            if (sBuildProjMsg == "user-")
+            {
+                DisplayAlert("Warning", "Username does not exists!", "Ok");
+            }
+            else if (sBuildProjMsg == "pass-")
+            {
+                DisplayAlert("Warning", "Password is incorrect!", "Ok");
+            }
+            else if (sBuildProjMsg == "OK")
+            {
+                DisplayAlert("Message", "Project successfully created!", "Ok");
+                sinc sinc_ = new sinc();
                 Task.Run(async () =>
                 {
-                    await AjaxPostProjekt(sNazivApp_, sxml, "", "");
+                    await sinc_.sincAllAppsAsync("");
                 }).Wait();
-                if (sBuildProjMsg == "user-")
-                {
-                    DisplayAlert("Warning", "Username does not exists!", "Ok");
-                }
-                else if (sBuildProjMsg == "pass-")
-                {
-                    DisplayAlert("Warning", "Password is incorrect!", "Ok");
-                }
-                else if (sBuildProjMsg == "OK")
-                {
-                    DisplayAlert("Message", "Project successfully created!", "Ok");
-                    sinc sinc_ = new sinc();
-                    Task.Run(async () =>
-                    {
-                        await sinc_.sincAllAppsAsync("");
-                    }).Wait();
-                    home myapp = new home();
-                    await Navigation.PushAsync(myapp);
-                }
+                home myapp = new home();
+                await Navigation.PushAsync(myapp);
             }
         }
         async Task AjaxPostProjekt(string sNaziv, string sXml, string sDBQuery, string sDBStructure)
