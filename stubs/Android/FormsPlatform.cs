@@ -31,6 +31,8 @@ namespace Xamarin.Forms.Platform.Android
                     FormsHost.Answer(words[1]);
                 else if (verb == "tap")
                     FormsHost.Tap(rest);
+                else if (verb == "type" && rest.StartsWith("\"") && rest.IndexOf('"', 1) > 0)
+                    FormsHost.Type(rest.Substring(1, rest.IndexOf('"', 1) - 1), rest.Substring(rest.IndexOf('"', 1) + 1).TrimStart());
                 else if (verb == "type")
                     FormsHost.Type(words[0], words.Length > 1 ? words[1] : "");
                 else if (verb == "pick")
