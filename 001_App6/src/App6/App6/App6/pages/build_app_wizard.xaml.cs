@@ -708,6 +708,10 @@ namespace App6
                     "<zIndex> 102</zIndex>" +
                     "</LABEL>";
             sxml += "</form>";
+            await funcObjaviProjektAsync(sNazivApp_, sxml);
+        }
+        async Task funcObjaviProjektAsync(string sNazivApp_, string sxml)
+        {
             if (sxml != "")
             {
                 Task.Run(async () =>
@@ -792,29 +796,7 @@ namespace App6
                 }
             }
             sxml += "</form>";
-            Task.Run(async () =>
-            {
-                await AjaxPostProjekt(sNazivApp_, sxml, "", "");
-            }).Wait();
-            if (sBuildProjMsg == "user-")
-            {
-                DisplayAlert("Warning", "Username does not exists!", "Ok");
-            }
-            else if (sBuildProjMsg == "pass-")
-            {
-                DisplayAlert("Warning", "Password is incorrect!", "Ok");
-            }
-            else if (sBuildProjMsg == "OK")
-            {
-                DisplayAlert("Message", "Project successfully created!", "Ok");
-                sinc sinc_ = new sinc();
-                Task.Run(async () =>
-                {
-                    await sinc_.sincAllAppsAsync("");
-                }).Wait();
-                home myapp = new home();
-                await Navigation.PushAsync(myapp);
-            }
+            await funcObjaviProjektAsync(sNazivApp_, sxml);
         }
         async Task AjaxPostProjekt(string sNaziv, string sXml, string sDBQuery, string sDBStructure)
         {
