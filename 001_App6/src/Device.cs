@@ -8,7 +8,7 @@ namespace App6
 
     public enum SubscriberType { None, Twin, Methods, Messages }
 
-    public enum MsgStatus { None, Inprocess, Replied, Aborted }
+    public enum MsgStatus { Inprocess, Replied, Aborted }
 
     public enum ModelState { None, Assigned }
 

@@ -44,7 +44,7 @@ namespace App6
             repository = (repository ?? "https://devicemodels.azure.com").TrimEnd('/');
             var model = GetModel(modelId, repository);
             var name = model["displayName"];
-            displayName = (string)(name is JObject ? name.First?.First : name) ?? (string)model["@id"];
+            displayName = (string)(name is JObject ? name.First?.First : name);
             commands = new NameValueCollection();
             keysProps = new NameValueCollection();
             writableProps = new NameValueCollection();
@@ -65,13 +65,10 @@ namespace App6
         {
             using (var http = new HttpClient())
             {
-                var token = JToken.Parse(http.GetStringAsync($"{repository}/{modelId.ToLowerInvariant().Replace(':', '/').Replace(';', '-')}.json").GetAwaiter().GetResult());
-                return (JObject)(token is JArray array ? array.First(i => (string)i["@id"] == modelId) : token);
+                return JObject.Parse(http.GetStringAsync($"{repository}/{modelId.ToLowerInvariant().Replace(':', '/').Replace(';', '-')}.json").GetAwaiter().GetResult());
             }
         }
 
-        // commands of a component are named "component*command"; keysProps/writableProps: one entry a component (the default first),
-        // keyed by its property names, valued by the JSON of its read-only/writable properties
         static (string telemetry, string writable, string readOnly) ReadContents(Schema model, string componentName, NameValueCollection commands,
             NameValueCollection keysProps, NameValueCollection writableProps)
         {

@@ -153,7 +153,6 @@ namespace App6
             // Page 2: project parameters
             tbName = new Entry
             {
-                StyleId = "tbName",
                 Placeholder = "Enter project name",
                 TextColor = Color.Gainsboro,
                 PlaceholderColor = Color.Gainsboro,
@@ -161,7 +160,6 @@ namespace App6
             };
             tbDescription = new Editor
             {
-                StyleId = "tbDescription",
                 Placeholder = "Enter description",
                 TextColor = Color.Gainsboro,
                 PlaceholderColor = Color.Gainsboro,
@@ -186,7 +184,6 @@ namespace App6
             cbHaveAccount.CheckedChanged += OnCheckedChangedHaveAccount;
             tbUsername = new Entry
             {
-                StyleId = "tbUsername",
                 Placeholder = "Enter your username",
                 FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Small, typeof(Entry)),
                 TextColor = Color.Gainsboro,
@@ -196,7 +193,6 @@ namespace App6
             };
             tbPassword = new Entry
             {
-                StyleId = "tbPassword",
                 Placeholder = "Enter your password",
                 FontSize = Xamarin.Forms.Device.GetNamedSize(NamedSize.Small, typeof(Entry)),
                 TextColor = Color.Gainsboro,

@@ -199,6 +199,7 @@ namespace App6.Tests
             host.Do("long dialog 4");
             host.Do("tap dialog OK");
             host.Do("tap menu_model_adddevicetemplate");
+            Assert.Contains("dtmi:com:example:TemperatureController;2", host.Shown.Last());
             Assert.DoesNotContain("Thermostat;1", host.Shown.Last());
         }
 
@@ -363,6 +364,7 @@ namespace App6.Tests
             host.Do("tap listView 0 1");
             host.Do("tap navigation_methods");
             host.Do("tap menu_events_commands_removeselected");
+            Assert.Contains("0 0:", host.Text("listView"));
             Assert.DoesNotContain("0 1:", host.Text("listView"));
             host.Do("tap listView 0");
             host.Do("tap navigation_methods");
@@ -471,6 +473,7 @@ namespace App6.Tests
             host.Do("tap dialog OK");
             host.WaitFor(() => host.Text("log").Contains("ModelId:\ndtmi:com:example:Missing;1"), "the refused model");
             host.Do("tap menu_model_adddevicetemplate");
+            Assert.Contains("dtmi:com:example:TemperatureController;2", host.Shown.Last());
             Assert.DoesNotContain("Missing", host.Shown.Last());
         }
     }

@@ -55,8 +55,8 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
 
     static void Parameters(string name, string description, string icon = null)
     {
-        FormsHost.Type("tbName", name);
-        FormsHost.Type("tbDescription", description);
+        FormsHost.Type("Enter project name", name);
+        FormsHost.Type("Enter description", description);
         if (icon != null)
         {
             PickImage("Project icon", icon);
@@ -67,8 +67,8 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
     static void Account(string user, string password)
     {
         FormsHost.Tap("cbHaveAccount");
-        FormsHost.Type("tbUsername", user);
-        FormsHost.Type("tbPassword", password);
+        FormsHost.Type("Enter your username", user);
+        FormsHost.Type("Enter your password", password);
     }
 
     static void PickImage(string button, string path)
@@ -137,7 +137,7 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
     {
         var name = Unique("Notes");
         Open("Data table II");
-        FormsHost.Type("tbName", name);
+        FormsHost.Type("Enter project name", name);
         Account("ana", "tajna");
         FormsHost.Tap("Next");
         FormsHost.Type("entry1", "Title");
@@ -256,15 +256,15 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
     {
         var name = Unique("Acc");
         Open("Data table I");
-        FormsHost.Type("tbName", name);
+        FormsHost.Type("Enter project name", name);
         Account("ivo", "tajna");
         FormsHost.Tap("Next");
         FormsHost.Type("entry1", "Item");
         Assert.Equal("Username does not exists!", Build());
 
         FormsHost.Tap("Back");
-        FormsHost.Type("tbUsername", "ana");
-        FormsHost.Type("tbPassword", "kriva");
+        FormsHost.Type("Enter your username", "ana");
+        FormsHost.Type("Enter your password", "kriva");
         FormsHost.Tap("Next");
         Assert.Equal("Password is incorrect!", Build());
 

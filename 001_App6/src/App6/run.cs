@@ -18,7 +18,6 @@ namespace App6
             Content = new ScrollView { Content = forma };
         }
 
-        // Prikazi formu aplikacije: LABEL, INPUT, BUTTON, IMG i DIV (zaglavlje tablice) na mjestima koja forma navodi.
         public async Task setIDHAsync(string IDH)
         {
             var db = new SQLiteConnection(baza.baza._pathToDatabase);
@@ -42,7 +41,6 @@ namespace App6
                         v = new Entry
                         {
                             Text = (string)el.Element("text"),
-                            IsPassword = (string)el.Element("type") == "password",
                             TextColor = boja((string)el.Element("textcolor")),
                             BackgroundColor = boja((string)el.Element("backgroundcolor"))
                         };

@@ -18,7 +18,6 @@ namespace App6
             await dohvatiAsync(_const.link_prefix + "/apps?private=" + Uri.EscapeDataString(ws));
         }
 
-        // Spremi aplikacije koje servis vrati u tblAllApps; precac ostaje kakav je bio.
         public static async Task<int> dohvatiAsync(string url)
         {
             var lista = JsonConvert.DeserializeObject<List<tblAllApps>>(await client.GetStringAsync(url));
