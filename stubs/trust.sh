@@ -6,7 +6,7 @@ set -e
 dir=$(cd "$(dirname "$0")" && pwd)/.certs
 azure="app6-hub.azure-devices.net global.azure-devices-provisioning.net devicemodels.azure.com app6-central.azureiotcentral.com app6storage.blob.core.windows.net"
 builder="platform.example"
-if [ ! -f "$dir/server.pfx" ]; then
+if [ ! -f "$dir/trust/app6-standin-ca.pem" ]; then
   mkdir -p "$dir/trust"
   san="DNS:localhost,IP:127.0.0.1,IP:127.0.0.2"
   for n in $azure $builder; do san="$san,DNS:$n"; done

@@ -48,7 +48,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 return null;
             }
-            catch (InvalidOperationException e)
+            catch (FormsHostException e)
             {
                 return e.Message;
             }

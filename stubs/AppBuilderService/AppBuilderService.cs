@@ -1,11 +1,11 @@
 // Stand-in for the app builder web service at _const.link_prefix (https://platform.example/APP, reached on 127.0.0.2:443).
 // Contract, all under /APP:
-//   POST /APP/wizard   form fields name, description, icon (base64), xml (the form), dbQuery, dbStructure; username and password
-//                      only with an account. Answers "OK" (the app is held, public, version 1), "user-" (no such user), "pass-" (wrong password).
+//   POST /APP/wizard   form fields name, description, icon (base64), xml (the form); username and password
+//                      only with an account; other fields are ignored. Answers "OK" (the app is held, public, version 1), "user-" (no such user), "pass-" (wrong password).
 //   GET  /APP/apps?private=IDH1,IDH2   JSON array of the public apps and of the private apps named by their IDH (the key).
 //   GET  /APP/private?key=KEY          JSON array with the private app whose key is KEY; [] when there is none.
 //   An app in JSON: {"IDH","Projekt","description","version","Icon","i_private" ("0" public, "1" private),"xml"}.
-// Command line: [--account USER:PASS]... [--private KEY:NAME:FORMFILE]... [--cert PFX]; it prints one line per request.
+// Command line: [--account USER:PASS]... [--private KEY:NAME[:FORMFILE]]...; it prints one line per request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,7 +22,7 @@ using Microsoft.Extensions.Logging;
 
 public sealed class AppBuilderService : IDisposable
 {
-    public record App(string IDH, string Projekt, string description, string version, string Icon, string i_private, string xml, string dbQuery, string dbStructure, string owner);
+    public record App(string IDH, string Projekt, string description, string version, string Icon, string i_private, string xml);
 
     readonly Dictionary<string, string> accounts = new Dictionary<string, string>();
     readonly List<App> apps = new List<App>();
@@ -42,17 +42,14 @@ public sealed class AppBuilderService : IDisposable
         var cert = typeof(AppBuilderService).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "Certificate").Value;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
-            var v = args[i + 1].Split(':', 3);
+            var v = args[i + 1].Split(':', args[i] == "--account" ? 2 : 3);
             switch (args[i])
             {
                 case "--account":
                     service.accounts[v[0]] = v[1];
                     break;
                 case "--private":
-                    service.apps.Add(new App(v[0], v[1], "", "1", "", "1", v.Length > 2 ? File.ReadAllText(v[2]) : "<form></form>", "", "", ""));
-                    break;
-                case "--cert":
-                    cert = args[i + 1];
+                    service.apps.Add(new App(v[0], v[1], "", "1", "", "1", v.Length > 2 ? File.ReadAllText(v[2]) : "<form></form>"));
                     break;
                 default:
                     throw new ArgumentException("unknown option " + args[i]);
@@ -66,7 +63,15 @@ public sealed class AppBuilderService : IDisposable
         service.web.MapPost("/APP/wizard", (Func<HttpRequest, Task<string>>)service.Wizard);
         service.web.MapGet("/APP/apps", (HttpRequest r) => service.Send(a => a.i_private == "0" || ((string)r.Query["private"] ?? "").Split(',').Contains(a.IDH)));
         service.web.MapGet("/APP/private", (HttpRequest r) => service.Send(a => a.i_private == "1" && a.IDH == (string)r.Query["key"]));
-        service.web.StartAsync().Wait();
+        try
+        {
+            service.web.StartAsync().Wait();
+        }
+        catch
+        {
+            ((IDisposable)service.web).Dispose();
+            throw;
+        }
         return service;
     }
 
@@ -76,7 +81,7 @@ public sealed class AppBuilderService : IDisposable
         string user = f["username"], answer = "OK";
         if (!string.IsNullOrEmpty(user) && !accounts.ContainsKey(user)) answer = "user-";
         else if (!string.IsNullOrEmpty(user) && accounts[user] != f["password"]) answer = "pass-";
-        else lock (apps) apps.Add(new App(Guid.NewGuid().ToString("N").Substring(0, 8), f["name"].ToString(), f["description"].ToString(), "1", f["icon"].ToString(), "0", f["xml"].ToString(), f["dbQuery"].ToString(), f["dbStructure"].ToString(), user ?? ""));
+        else lock (apps) apps.Add(new App(Guid.NewGuid().ToString("N").Substring(0, 8), f["name"].ToString(), f["description"].ToString(), "1", f["icon"].ToString(), "0", f["xml"].ToString()));
         Console.WriteLine($"wizard: {f["name"]} ({user}) -> {answer}");
         return answer;
     }

@@ -32,8 +32,9 @@ namespace AzureStandIn
 
     public partial class Hub : IDisposable
     {
-        public string HostName = "app6-hub.azure-devices.net", ScopeId, CentralApp, CentralKey, ModelsDir, CertFile;
-        public int HttpsPort = 443, MqttPort = 8883;
+        const string HostName = "app6-hub.azure-devices.net";
+        const int HttpsPort = 443, MqttPort = 8883;
+        public string ScopeId, CentralApp, CentralKey;
         public readonly ConcurrentDictionary<string, DeviceState> Devices = new ConcurrentDictionary<string, DeviceState>();
         public readonly Dictionary<string, string> Enrollments = new Dictionary<string, string>();
         public readonly List<string> GroupKeys = new List<string>();
@@ -74,25 +75,17 @@ namespace AzureStandIn
 
         void Configure(string[] args)
         {
-            var dir = Assembly.GetExecutingAssembly().GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "StandInDir")?.Value ?? AppContext.BaseDirectory;
-            ModelsDir = Path.Combine(dir, "models");
-            CertFile = Path.Combine(dir, "..", ".certs", "server.pfx");
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 var v = args[i + 1];
                 var kv = v.Split('=', 2);
                 switch (args[i])
                 {
-                    case "--hub": HostName = v; break;
                     case "--device": Devices[kv[0]] = new DeviceState { Id = kv[0], Key = CheckKey(kv[1]) }; break;
                     case "--scope": ScopeId = v; break;
                     case "--enrollment": Enrollments[kv[0]] = CheckKey(kv[1]); break;
                     case "--group": GroupKeys.Add(CheckKey(v)); break;
                     case "--central": CentralApp = kv[0]; CentralKey = CheckKey(kv[1]); break;
-                    case "--https-port": HttpsPort = int.Parse(v); break;
-                    case "--mqtt-port": MqttPort = int.Parse(v); break;
-                    case "--models": ModelsDir = v; break;
-                    case "--cert": CertFile = v; break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
             }
@@ -102,8 +95,9 @@ namespace AzureStandIn
 
         async Task StartAsync()
         {
-            cert = X509CertificateLoader.LoadPkcs12FromFile(CertFile, "");
-            LoadModels();
+            var dir = Assembly.GetExecutingAssembly().GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "StandInDir")?.Value ?? AppContext.BaseDirectory;
+            cert = X509CertificateLoader.LoadPkcs12FromFile(Path.Combine(dir, "..", ".certs", "server.pfx"), "");
+            LoadModels(Path.Combine(dir, "models"));
             var options = new MqttServerOptionsBuilder().WithoutDefaultEndpoint().WithEncryptedEndpoint()
                 .WithEncryptedEndpointBoundIPAddress(IPAddress.Loopback).WithEncryptedEndpointPort(MqttPort)
                 .WithEncryptionCertificate(cert).WithEncryptionSslProtocol(SslProtocols.Tls12 | SslProtocols.Tls13).Build();
@@ -112,7 +106,7 @@ namespace AzureStandIn
             mqtt.InterceptingPublishAsync += OnPublish;
             mqtt.ClientDisconnectedAsync += e =>
             {
-                if (Devices.TryGetValue(e.ClientId, out var d) && d.Connected)
+                if (e.DisconnectType != MqttClientDisconnectType.Takeover && Devices.TryGetValue(e.ClientId, out var d) && d.Connected)
                 {
                     d.Connected = false;
                     Print($"{e.ClientId}: disconnected");
@@ -120,7 +114,15 @@ namespace AzureStandIn
                 return Task.CompletedTask;
             };
             await mqtt.StartAsync();
-            await StartWebAsync();
+            try
+            {
+                await StartWebAsync();
+            }
+            catch
+            {
+                Stop();
+                throw;
+            }
         }
 
         public void Stop()
@@ -190,7 +192,6 @@ namespace AzureStandIn
             return Convert.ToBase64String(h.ComputeHash(Encoding.UTF8.GetBytes(text)));
         }
 
-        // null when the token grants the resource; else why not
         public static string CheckSas(string token, string resource, string key, string policy = null)
         {
             if (token == null || !token.StartsWith("SharedAccessSignature "))
@@ -276,7 +277,6 @@ namespace AzureStandIn
             }
         }
 
-        // JSON merge patch (null removes); returns the new $version
         static int Merge(JObject target, JObject patch)
         {
             foreach (var p in patch.Properties().Where(p => p.Name != "$version"))
@@ -319,7 +319,6 @@ namespace AzureStandIn
             return result;
         }
 
-        // properties: "name=value&..." (unencoded), method-name among them
         public async Task<bool> SendC2DAsync(string deviceId, string body, string properties = null)
         {
             var props = new Dictionary<string, string> { ["$.mid"] = Guid.NewGuid().ToString(), ["$.to"] = $"/devices/{Device(deviceId).Id}/messages/deviceBound" };
@@ -351,7 +350,6 @@ namespace AzureStandIn
                 return new JObject { ["desired"] = d.Desired.DeepClone(), ["reported"] = d.Reported.DeepClone() };
         }
 
-        // one operator line
         public async Task Execute(string line)
         {
             var w = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
@@ -363,17 +361,11 @@ namespace AzureStandIn
                     case "method" when w.Length >= 3: await InvokeMethodAsync(w[1], w[2], w.ElementAtOrDefault(3)); break;
                     case "c2d" when w.Length >= 3: await SendC2DAsync(w[1], w.ElementAtOrDefault(3), w[2] == "-" ? null : w[2]); break;
                     case "desired" when w.Length >= 3: await PatchDesiredAsync(w[1], string.Join(' ', w.Skip(2))); break;
-                    case "twin" when w.Length == 2: Print($"{w[1]}: twin\n{Twin(w[1])}"); break;
-                    case "devices":
-                        foreach (var d in Devices.Values)
-                            Print($"{d.Id}: {(d.Connected ? "connected" : "not connected")}, model {d.ModelId ?? "(none)"}; {ConnectionString(d.Id)}");
-                        break;
-                    case "setup": PrintSetup(); break;
                     default:
                         Print("Commands:\n  method DEVICE NAME [JSON]         invoke a direct method, print the answer\n" +
                               "  c2d DEVICE PROPS|- [BODY]          cloud-to-device message, PROPS like method-name=ring&k=v\n" +
                               "  desired DEVICE JSON                patch desired properties\n" +
-                              "  twin DEVICE | devices | setup | quit");
+                              "  help | quit");
                         break;
                 }
             }

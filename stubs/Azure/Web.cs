@@ -21,7 +21,7 @@ namespace AzureStandIn
 {
     public partial class Hub
     {
-        public string BlobHost = "app6storage.blob.core.windows.net", DpsHost = "global.azure-devices-provisioning.net", ModelHost = "devicemodels.azure.com";
+        const string BlobHost = "app6storage.blob.core.windows.net", DpsHost = "global.azure-devices-provisioning.net", ModelHost = "devicemodels.azure.com";
         public readonly ConcurrentDictionary<string, byte[]> Blobs = new ConcurrentDictionary<string, byte[]>();
         readonly ConcurrentDictionary<string, string> uploads = new ConcurrentDictionary<string, string>();
         readonly ConcurrentDictionary<string, string> operations = new ConcurrentDictionary<string, string>();
@@ -160,7 +160,7 @@ namespace AzureStandIn
                     return Error(401, error);
                 if (verb == "GET" && (m = Regex.Match(path, "^/api/devices/([^/]+)/?$")).Success)
                     return Devices.TryGetValue(m.Groups[1].Value, out var d)
-                        ? (200, JObject.FromObject(new { id = d.Id, displayName = d.Id, template = TemplateOf(d)?["@id"], simulated = false, provisioned = true, enabled = true }))
+                        ? (200, JObject.FromObject(new { id = d.Id, displayName = d.Id, template = TemplateOf(d)?["@id"] }))
                         : Error(404, $"device '{m.Groups[1].Value}' not found");
                 if (verb == "GET" && path.TrimEnd('/') == "/api/deviceTemplates")
                     return (200, new JObject { ["value"] = new JArray(templates.Values) });
@@ -169,23 +169,17 @@ namespace AzureStandIn
                 if (verb == "POST" && path.TrimEnd('/') == "/api/query")
                     return Query(JObject.Parse(text)["query"]?.ToString());
             }
-            if (Is(host, ModelHost) && verb == "GET" && (m = Regex.Match(path.ToLowerInvariant(), @"^/(dtmi/.+?)(\.expanded)?\.json$")).Success)
+            if (Is(host, ModelHost) && verb == "GET" && (m = Regex.Match(path.ToLowerInvariant(), @"^/(dtmi/.+)\.json$")).Success)
             {
                 var model = models.Values.FirstOrDefault(o => o["@id"].ToString().ToLowerInvariant().Replace(':', '/').Replace(';', '-') == m.Groups[1].Value);
-                if (model == null)
-                    return Error(404, "model not found");
-                if (!m.Groups[2].Success)
-                    return (200, model);
-                var all = new JArray();
-                Expand(model, all);
-                return (200, all);
+                return model == null ? Error(404, "model not found") : (200, model);
             }
             return Error(404, "no such resource");
         }
 
-        void LoadModels()
+        void LoadModels(string dir)
         {
-            foreach (var file in Directory.GetFiles(ModelsDir, "*.json", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(dir, "*.json", SearchOption.AllDirectories))
                 if (JToken.Parse(File.ReadAllText(file)) is JObject o && o["@id"] != null)
                     models[o["@id"].ToString()] = o;
             var parts = models.Values.SelectMany(Components).ToList();
@@ -201,16 +195,6 @@ namespace AzureStandIn
 
         static IEnumerable<string> Components(JObject model) =>
             (model["contents"] as JArray ?? new JArray()).Where(x => x["@type"]?.ToString().Contains("Component") == true).Select(x => x["schema"]?.ToString());
-
-        void Expand(JObject model, JArray all)
-        {
-            if (all.Any(x => x["@id"].ToString() == model["@id"].ToString()))
-                return;
-            all.Add(model.DeepClone());
-            foreach (var id in Components(model))
-                if (models.TryGetValue(id, out var part))
-                    Expand(part, all);
-        }
 
         JObject TemplateOf(DeviceState d) => d.ModelId != null && templates.TryGetValue(d.ModelId, out var t) ? t : null;
 

@@ -139,11 +139,8 @@ namespace Xamarin.Forms
 
     public readonly record struct LayoutOptions(LayoutAlignment Alignment, bool Expands)
     {
-        public static readonly LayoutOptions Start = new LayoutOptions(LayoutAlignment.Start, false);
         public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
-        public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
         public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
-        public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
         public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
         public static readonly LayoutOptions EndAndExpand = new LayoutOptions(LayoutAlignment.End, true);
         public static readonly LayoutOptions FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
@@ -156,7 +153,6 @@ namespace Xamarin.Forms
         public GridLength(double value) : this(value, GridUnitType.Absolute) { }
         public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
         public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
-        public static implicit operator GridLength(double value) => new GridLength(value);
     }
 
     public class RowDefinition
@@ -174,7 +170,7 @@ namespace Xamarin.Forms
     [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
     [Flags] public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
     public enum Aspect { AspectFit, AspectFill, Fill }
-    public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
+    public enum NamedSize { Default, Micro, Small, Medium, Large, Title, Caption }
 
     public class Keyboard
     {
@@ -184,17 +180,13 @@ namespace Xamarin.Forms
 
     public static class Device
     {
-        // The sizes Xamarin.Forms gives on Android.
         public static double GetNamedSize(NamedSize size, Type targetElementType) => size switch
         {
             NamedSize.Micro => 10,
             NamedSize.Small => 14,
             NamedSize.Medium => 17,
             NamedSize.Large => 22,
-            NamedSize.Body => 16,
-            NamedSize.Header => 96,
             NamedSize.Title => 24,
-            NamedSize.Subtitle => 16,
             NamedSize.Caption => 12,
             _ => 14
         };
@@ -280,7 +272,6 @@ namespace Xamarin.Forms
     {
         static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
 
-        // One shared instance per interface, made from the [assembly: Dependency] types of the loaded assemblies.
         public static T Get<T>() where T : class
         {
             lock (instances)

@@ -8,6 +8,11 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
+    public class FormsHostException : Exception
+    {
+        public FormsHostException(string message) : base(message) { }
+    }
+
     public static class FormsHost
     {
         public class Dialog
@@ -39,7 +44,6 @@ namespace Xamarin.Forms
             return answer.Task;
         }
 
-        // The page on the screen: the top modal page, else the main page, down through navigation and carousel pages.
         public static Page CurrentPage
         {
             get
@@ -55,35 +59,31 @@ namespace Xamarin.Forms
             }
         }
 
-        // Answers the top dialog with one of its buttons.
         public static void Answer(string button)
         {
             var top = dialogs.LastOrDefault();
             if (top == null || top.IsPhotoPicker || !top.Buttons.Contains(button))
-                throw new InvalidOperationException($"no dialog with the button '{button}'");
+                throw new FormsHostException($"no dialog with the button '{button}'");
             dialogs.Remove(top);
             top.Answer(button);
         }
 
-        // Answers the open photo picker with a file path; null cancels it.
         public static void Pick(string path)
         {
             var top = dialogs.LastOrDefault();
-            if (top == null || !top.IsPhotoPicker) throw new InvalidOperationException("no photo picker is open");
+            if (top == null || !top.IsPhotoPicker) throw new FormsHostException("no photo picker is open");
             dialogs.Remove(top);
             top.Answer(path);
         }
 
-        // Focuses a field (by name, placeholder or text), types the text and leaves the field.
         public static void Type(string field, string text)
         {
-            var input = Find(field) as InputView ?? throw new InvalidOperationException($"'{field}' is no text field");
+            var input = Find(field) as InputView ?? throw new FormsHostException($"'{field}' is no text field");
             input.Focus();
             input.Text = text;
             input.Unfocus();
         }
 
-        // Taps a view (by its text, name or picture): a button, a check box, a view with a tap gesture, or a list row.
         public static void Tap(string target)
         {
             for (Element e = Find(target); e != null; e = e.Parent)
@@ -93,19 +93,17 @@ namespace Xamarin.Forms
                 if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer t) { t.SendTapped(v); return; }
                 if (e is Cell cell && cell.Parent is ListView list) { list.TapItem(cell.BindingContext); return; }
             }
-            throw new InvalidOperationException($"'{target}' does not answer a tap");
+            throw new FormsHostException($"'{target}' does not answer a tap");
         }
 
-        // Pulls the list on the screen down to refresh it.
         public static void Refresh()
         {
             Blocked();
             var list = Shown(CurrentPage).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled)
-                ?? throw new InvalidOperationException("no list to refresh");
+                ?? throw new FormsHostException("no list to refresh");
             list.PullToRefresh();
         }
 
-        // The back key: closes the top modal page, else pops the navigation page.
         public static void Back()
         {
             Blocked();
@@ -122,19 +120,18 @@ namespace Xamarin.Forms
 
         static void Blocked()
         {
-            if (dialogs.Count > 0) throw new InvalidOperationException($"a dialog is open: {dialogs.Last().Title}");
+            if (dialogs.Count > 0) throw new FormsHostException($"a dialog is open: {dialogs.Last().Title}");
         }
 
         static View Find(string target)
         {
             Blocked();
             var found = Shown(CurrentPage).OfType<View>().FirstOrDefault(v => v.StyleId == target || Text(v) == target || (v as InputView)?.Placeholder == target)
-                ?? throw new InvalidOperationException($"nothing shown is '{target}'");
-            if (!found.IsEnabled) throw new InvalidOperationException($"'{target}' is disabled");
+                ?? throw new FormsHostException($"nothing shown is '{target}'");
+            if (!found.IsEnabled) throw new FormsHostException($"'{target}' is disabled");
             return found;
         }
 
-        // The visible elements under one, in screen order.
         static IEnumerable<Element> Shown(Element e)
         {
             if (e is VisualElement v && !v.IsVisible) yield break;
@@ -151,7 +148,6 @@ namespace Xamarin.Forms
             _ => null
         };
 
-        // The screen as text: the page titles, one line per visible view, list rows indented, then the open dialogs.
         public static string Screen()
         {
             var page = CurrentPage;

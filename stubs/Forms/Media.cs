@@ -34,7 +34,7 @@ namespace Plugin.Media.Abstractions
         Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
     }
 
-    public enum PhotoSize { Small, Medium, Large, Full, Custom, MaxWidthHeight }
+    public enum PhotoSize { Full, MaxWidthHeight }
 
     public class PickMediaOptions
     {

@@ -116,7 +116,7 @@ namespace Xamarin.Forms
     {
         public sealed class ButtonContentLayout
         {
-            public enum ImagePosition { Left, Top, Right, Bottom }
+            public enum ImagePosition { Top }
             public ButtonContentLayout(ImagePosition position, double spacing) { Position = position; Spacing = spacing; }
             public ImagePosition Position { get; }
             public double Spacing { get; }

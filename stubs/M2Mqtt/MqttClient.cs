@@ -1,7 +1,6 @@
 // Stand-in for M2Mqtt (uPLibrary.Networking.M2Mqtt): the members MqttConnection calls, handing on to MQTTnet.
 using System;
 using System.Buffers;
-using System.Linq;
 using System.Net.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
@@ -11,9 +10,9 @@ using uPLibrary.Networking.M2Mqtt.Messages;
 
 namespace uPLibrary.Networking.M2Mqtt
 {
-    public enum MqttProtocolVersion { Version_3_1 = 0x03, Version_3_1_1 = 0x04 }
+    public enum MqttProtocolVersion { Version_3_1_1 = 0x04 }
 
-    public enum MqttSslProtocols { None, TLSv1_2 = 4 }
+    public enum MqttSslProtocols { TLSv1_2 = 4 }
 
     public class MqttClient
     {
@@ -25,15 +24,8 @@ namespace uPLibrary.Networking.M2Mqtt
         {
             options.WithTcpServer(brokerHostName, brokerPort);
             if (secure)
-                options.WithTlsOptions(o =>
-                {
-                    o.UseTls().WithRevocationMode(X509RevocationMode.NoCheck)
-                        .WithSslProtocols(sslProtocol == MqttSslProtocols.TLSv1_2 ? SslProtocols.Tls12 : SslProtocols.None);
-                    if (userCertificateValidationCallback != null)
-                        o.WithCertificateValidationHandler(e => userCertificateValidationCallback(this, e.Certificate, e.Chain, e.SslPolicyErrors));
-                    if (userCertificateSelectionCallback != null)
-                        o.WithCertificateSelectionHandler(e => userCertificateSelectionCallback(this, e.TargetHost, e.LocalCertificates, e.RemoveCertificate, e.AcceptableIssuers));
-                });
+                options.WithTlsOptions(o => o.UseTls().WithRevocationMode(X509RevocationMode.NoCheck)
+                    .WithSslProtocols(sslProtocol == MqttSslProtocols.TLSv1_2 ? SslProtocols.Tls12 : SslProtocols.None));
 
             client.ApplicationMessageReceivedAsync += e =>
             {
@@ -84,7 +76,7 @@ namespace uPLibrary.Networking.M2Mqtt
             for (int i = 0; i < topics.Length; i++)
                 builder.WithTopicFilter(topics[i], (MqttQualityOfServiceLevel)qosLevels[i]);
             var result = client.SubscribeAsync(builder.Build()).GetAwaiter().GetResult();
-            MqttMsgSubscribed?.Invoke(this, new MqttMsgSubscribedEventArgs(result.PacketIdentifier, result.Items.Select(i => (byte)i.ResultCode).ToArray()));
+            MqttMsgSubscribed?.Invoke(this, new MqttMsgSubscribedEventArgs(result.PacketIdentifier));
             return result.PacketIdentifier;
         }
 
@@ -139,9 +131,8 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
 
     public class MqttMsgSubscribedEventArgs : EventArgs
     {
-        public MqttMsgSubscribedEventArgs(ushort messageId, byte[] grantedQosLevels) { MessageId = messageId; GrantedQoSLevels = grantedQosLevels; }
+        public MqttMsgSubscribedEventArgs(ushort messageId) { MessageId = messageId; }
         public ushort MessageId { get; }
-        public byte[] GrantedQoSLevels { get; }
     }
 
     public class MqttMsgUnsubscribedEventArgs : EventArgs

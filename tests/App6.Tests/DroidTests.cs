@@ -80,9 +80,12 @@ public class DroidTests : IDisposable
         process.StandardInput.WriteLine("wait Hoş Geldiniz");
         process.StandardInput.WriteLine("back");
         process.StandardInput.Close();
-        var output = process.StandardOutput.ReadToEnd();
-        Assert.True(process.WaitForExit(30000));
-        Assert.Contains("(notification 1 removed)\n(service DataSource stopped)", output);
+        var output = process.StandardOutput.ReadToEndAsync();
+        var exited = process.WaitForExit(30000);
+        if (!exited)
+            process.Kill(true);
+        Assert.True(exited);
+        Assert.Contains("(notification 1 removed)\n(service DataSource stopped)", output.Result);
         Assert.Equal(137, process.ExitCode);
     }
 }

@@ -397,6 +397,10 @@ namespace App6.Tests
             host.WaitFor(() => Count("Toast: Device is connected.") >= 2, "the connection at the restart");
             Assert.Equal(log, host.Text("log"));
             Assert.Equal("Model: Temperature Controller, Component: thermostat1", host.Text("toolbarSubtitle"));
+            Assert.Equal(504, hub.InvokeMethodAsync("phone1", "reboot", "{}", 1).Result.Status);
+            host.Do("tap navigation_methods");
+            host.Do("tap listView 1");
+            Assert.Contains("1 0:", host.Text("listView"));
             host.Stop();
             host = Launch();
             Assert.Equal(log, host.Text("log"));

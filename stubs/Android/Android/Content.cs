@@ -108,7 +108,7 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    public enum Permission { Denied = -1, Granted = 0 }
+    public enum Permission { }
 }
 
 namespace Android.Content.Res
@@ -177,5 +177,5 @@ namespace Android.Util
         public float Density { get; set; }
     }
 
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+    public enum ComplexUnitType { Dip = 1 }
 }

@@ -32,7 +32,7 @@ namespace Android.Graphics
     {
     }
 
-    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+    public enum TypefaceStyle { Bold = 1 }
 }
 
 namespace Android.Graphics.Drawables

@@ -16,7 +16,7 @@ namespace Android.App
     [Flags]
     public enum NotificationFlags { OngoingEvent = 2, OnlyAlertOnce = 8, AutoCancel = 16, NoClear = 32, ForegroundService = 64 }
 
-    public enum NotificationImportance { Default = 3, High = 4 }
+    public enum NotificationImportance { High = 4 }
 
     public class Notification : Java.Lang.Object
     {
@@ -81,7 +81,6 @@ namespace Android.App
                 screen.AppendLine("Services: " + string.Join(", ", device.Services.Keys.Select(t => t.FullName + (device.Foreground.ContainsKey(t) ? " (foreground)" : ""))));
         }
 
-        // Taps a notification's view by its id name, or the notification itself when no name is given.
         internal static string Tap(Host host, string name)
         {
             foreach (var posted in Device.Of(host).Notifications.Values.Reverse())
@@ -130,7 +129,6 @@ namespace Android.App
         }
     }
 
-    // What the device keeps for one host: running services (those in the foreground with their notification id), channels and posted notifications.
     class Device
     {
         static readonly ConditionalWeakTable<Host, Device> all = new ConditionalWeakTable<Host, Device>();

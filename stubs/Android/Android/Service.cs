@@ -19,10 +19,9 @@ namespace Android.App
 
     public enum StartCommandResult { Sticky = 1 }
 
-    [Flags]
-    public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
+    public enum StartCommandFlags { }
 
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+    public enum Result { }
 
     public class Application : Context
     {
@@ -95,8 +94,6 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
-        internal readonly Dictionary<string, string> Extras = new Dictionary<string, string>();
-
         public Intent(Context packageContext, Type type) { Component = type; }
 
         internal Type Component { get; }
@@ -108,11 +105,7 @@ namespace Android.Content
             return this;
         }
 
-        public Intent PutExtra(string name, string value)
-        {
-            Extras[name] = value;
-            return this;
-        }
+        public Intent PutExtra(string name, string value) => this;
 
         public override string ToString() => $"Intent {{ cmp={Component.FullName}{(Flags != 0 ? $" flg=0x{(int)Flags:x}" : "")} }}";
     }
@@ -121,11 +114,11 @@ namespace Android.Content
     {
         public const string NotificationService = "notification";
 
-        public ComponentName StartService(Intent service) => Start(service, false);
+        public ComponentName StartService(Intent service) => Start(service);
 
-        public ComponentName StartForegroundService(Intent service) => Start(service, true);
+        public ComponentName StartForegroundService(Intent service) => Start(service);
 
-        ComponentName Start(Intent intent, bool foreground)
+        ComponentName Start(Intent intent)
         {
             var host = Host;
             if (!Declared(host, "service", intent))

@@ -15,7 +15,7 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80 }
+    public enum GravityFlags { CenterHorizontal = 1, Center = 17, Bottom = 80 }
 
     public enum SoftInput { AdjustResize = 16 }
 
@@ -73,7 +73,7 @@ namespace Android.Views
         {
             var args = new LongClickEventArgs();
             LongClick?.Invoke(this, args);
-            if ((LongClick != null && args.Handled) || onCreateContextMenu == null)
+            if (LongClick != null || onCreateContextMenu == null)
                 return;
             var menu = new Menu();
             onCreateContextMenu.OnCreateContextMenu(menu, this, null);
@@ -92,7 +92,6 @@ namespace Android.Views
 
         public class LongClickEventArgs : EventArgs
         {
-            public bool Handled { get; set; } = true;
         }
     }
 
@@ -261,9 +260,9 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public enum ShowFlags { Implicit = 1, Forced = 2 }
+    public enum ShowFlags { Forced = 2 }
 
-    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    public enum HideSoftInputFlags { None = 0 }
 
     public class InputMethodManager : Java.Lang.Object
     {

@@ -115,7 +115,6 @@ namespace Android.Widget
         {
             public ItemLongClickEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public bool Handled { get; set; } = true;
         }
     }
 
