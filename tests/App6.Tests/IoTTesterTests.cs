@@ -110,6 +110,25 @@ namespace App6.Tests
         }
 
         [Fact]
+        public async Task AModelCommandIsRepliedWithItsResponseSchemaFilled()
+        {
+            Connect();
+            PickModel("thermostat1");
+            var call = hub.InvokeMethodAsync("phone1", "thermostat1*getMaxMinReport", "\"2026-12-10T00:00:00Z\"", 20);
+            host.WaitFor(() => host.Screen().Contains("male_selected_green3"), "the command");
+            host.Do("tap navigation_methods");
+            host.Do("tap listView 0");
+            host.Do("tap listView 0 0");
+            host.Do("tap T1Subscriber");
+            host.Do("tap fab");
+            var (status, payload) = await call;
+            var report = JObject.Parse(payload);
+            Assert.Equal(200, status);
+            Assert.Equal(JTokenType.Float, report["maxTemp"].Type);
+            Assert.Equal(JTokenType.Date, report["startTime"].Type);
+        }
+
+        [Fact]
         public async Task AMethodIsAcceptedThenReportedAndAnotherGetsBadRequest()
         {
             Connect();
