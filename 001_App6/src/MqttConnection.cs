@@ -33,7 +33,10 @@ namespace App6
             try
             {
                 if (Client != null && Client.IsConnected) // Delete all currently subscriptions at the moment
+                {
                     await UnSubscribeAllTopics();
+                    Client.Disconnect();
+                }
 
                 Client = new MqttClient(hostname, Port, true, MqttSslProtocols.TLSv1_2, null, null);
 

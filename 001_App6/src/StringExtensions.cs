@@ -118,7 +118,7 @@ namespace App6
         public static string WrappToObject(this string jsontext, string propName, string defaultText = null)
         {
             if (jsontext.IsJsonAndNotEmpty())
-                return JToken.Parse($@"{{""{propName}"":{{""__t"":""c"", {jsontext.Trim(' ', '{', '}')}}}}}").ToString(Formatting.Indented);
+                return JToken.Parse($@"{{""{propName}"":{{""__t"":""c"", {jsontext.Trim()[1..^1]}}}}}").ToString(Formatting.Indented);
             else
                 return defaultText;
         }
@@ -161,7 +161,8 @@ namespace App6
         {
             var parms = text.Split(' ', 2, StringSplitOptions.None)
                 .LastOrDefault().Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(s => s.Split(new char[] { '=' }, 2)).ToDictionary(x => x[0].Trim(), x => x[1].Trim(), StringComparer.OrdinalIgnoreCase);
+                .Select(s => s.Split(new char[] { '=' }, 2)).Where(x => x.Length == 2).GroupBy(x => x[0].Trim(), StringComparer.OrdinalIgnoreCase).Where(g => g.Count() == 1)
+                .ToDictionary(g => g.Key, g => g.Single()[1].Trim(), StringComparer.OrdinalIgnoreCase);
 
             hostname = parms.ContainsKey("sr") ? parms["sr"] : null;
 

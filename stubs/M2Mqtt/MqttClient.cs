@@ -70,6 +70,8 @@ namespace uPLibrary.Networking.M2Mqtt
             };
         }
 
+        public void Disconnect() => client.DisconnectAsync().GetAwaiter().GetResult();
+
         public ushort Subscribe(string[] topics, byte[] qosLevels)
         {
             var builder = new MqttClientSubscribeOptionsBuilder();

@@ -188,6 +188,7 @@ namespace App6.Tests
             Assert.Equal("$double", (string)JObject.Parse(thermostat[1])["temperature"]);
             Assert.Equal("$double", (string)JObject.Parse(thermostat[2])["targetTemperature"]);
             Assert.Equal(new[] { "maxTempSinceLastReboot" }, JObject.Parse(thermostat.LastOrDefault()).Properties().Select(p => p.Name));
+            Assert.Equal(1, (int)JObject.Parse("{\"range\":{\"max\":1}}".WrappToObject("thermostat1"))["thermostat1"]["range"]["max"]);
 
             // commands as MainActivity.AddCommandsToSubscriberModel reads them
             var report = JObject.Parse(commands["thermostat1*getMaxMinReport"]);

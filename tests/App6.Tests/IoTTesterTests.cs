@@ -155,8 +155,13 @@ namespace App6.Tests
         [Fact]
         public void DpsJsonWithDeviceIdRegistersAndConnects()
         {
-            Connect(Dps("phone2", HubFixture.Phone2Key));
+            Connect();
+            host.Do("tap menu_ioth2c_connect");
+            host.Do("tap dialog Cancel");
+            Scan(Dps("phone2", HubFixture.Phone2Key));
+            WaitConnected(2);
             Assert.True(hub.Devices["phone2"].Connected);
+            host.WaitFor(() => !hub.Devices["phone1"].Connected, "the first device's connection closed");
             Assert.Contains("HostName=app6-hub.azure-devices.net;DeviceId=phone2;", host.Text("log"));
         }
 
@@ -291,10 +296,14 @@ namespace App6.Tests
             host.Do("long pubTopic");
             host.Do("type dialog devices/phone1/messages/events/$.sub=edited");
             host.Do("tap dialog OK");
+            host.Do("long log2");
+            host.Do("tap telemetryD2CEdit");
+            host.Do("type log2 {\"dataDouble\":\"$double\",\"note\":\"typed\"}");
             host.Do("tap fab");
             var message = Received("phone1", "telemetry");
             Assert.Equal("edited", message.Component);
             Assert.Equal(JTokenType.Float, JObject.Parse(message.Body)["dataDouble"].Type);
+            Assert.Equal("typed", JObject.Parse(message.Body)["note"].Value<string>());
             host.WaitFor(() => host.Text("log3").Contains(message.Body), "the sent telemetry in the D2C view");
         }
 
@@ -420,6 +429,7 @@ namespace App6.Tests
             host.Do("tap navigation_methods");
             host.Do("tap listView 1");
             Assert.Contains("1 0:", host.Text("listView"));
+            Assert.Equal(2, Count("Toast: Device is connected."));
             host.Stop();
             host = Launch();
             Assert.Equal(log, host.Text("log"));
@@ -481,6 +491,10 @@ namespace App6.Tests
             host.Do("tap menu_model_default");
             host.Do("scan SharedAccessSignature sr=app6-central&skn=operator");
             host.WaitFor(() => host.Saw("Dialog: Not Valid ApiToken"), "the refused token");
+            host.Do("tap dialog Cancel");
+            host.Do("tap menu_model_default");
+            host.Do("scan SharedAccessSignature sr=app6-central&skn&sr=other");
+            host.WaitFor(() => host.Shown.Count(s => s.StartsWith("Dialog: Not Valid ApiToken")) == 2, "the malformed token refused");
         }
 
         [Fact]

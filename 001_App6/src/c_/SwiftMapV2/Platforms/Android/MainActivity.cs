@@ -24,6 +24,7 @@ using Newtonsoft.Json.Linq;
 using Android.Graphics;
 using Android.Text;
 using uPLibrary.Networking.M2Mqtt;
+using uPLibrary.Networking.M2Mqtt.Messages;
 using AndroidX.Core.Text;
 using Android.Text.Method;
 using AlertDialog = Android.App.AlertDialog;
@@ -63,6 +64,12 @@ namespace App6
         private string sampleTelemetryData = null;
         private string sampleTwinData = null;
         private MqttConnection mqttConnection = null;
+        private EventHandler<MqttClient> onConnected, onDisconnected;
+        private EventHandler<MqttMsgPublishEventArgs> onMessageReceived;
+        private EventHandler<MqttMsgPublishedEventArgs> onPublishedReceived;
+        private EventHandler<MqttMsgSubscribedEventArgs> onSubscribedReceived;
+        private EventHandler<MqttMsgUnsubscribedEventArgs> onUnsubscribedReceived;
+        private EventHandler<Exception> onErrorAtSending, onErrorAtCreateConnection;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -209,6 +216,18 @@ namespace App6
             prefEditor.PutString("Device", JsonConvert.SerializeObject(DeviceInfo));
             prefEditor.PutString("Subscribers", JsonConvert.SerializeObject(subscribers));
             prefEditor.Commit();
+        }
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            MqttConnection.OnConnected -= onConnected;
+            MqttConnection.OnDisconnected -= onDisconnected;
+            MqttConnection.OnMessageReceived -= onMessageReceived;
+            MqttConnection.OnPublishedReceived -= onPublishedReceived;
+            MqttConnection.OnSubscribedReceived -= onSubscribedReceived;
+            MqttConnection.OnUnsubscribedReceived -= onUnsubscribedReceived;
+            MqttConnection.OnErrorAtSending -= onErrorAtSending;
+            MqttConnection.OnErrorAtCreateConnection -= onErrorAtCreateConnection;
         }
         public void RefreshNavigationItemSelected()
         {
@@ -815,7 +834,7 @@ namespace App6
                             throw new Exception("Not valid json data.");
                         else
                         {
-                            JToken jsonDataResult = PnP.UpdateValues((string.IsNullOrEmpty(DeviceInfo.ModelInfo?.ModelId)) ? JToken.Parse(sampleTelemetryData) : JToken.Parse(telemetryDataStr), null);
+                            JToken jsonDataResult = PnP.UpdateValues(JToken.Parse(telemetryDataStr), null);
                             if (jsonDataResult.Type == JTokenType.Object)
                                 SendTelemetryData(telemetryTopicStr, jsonDataResult.ToString());
                             else if (jsonDataResult.Type == JTokenType.Array) // simple batching 
@@ -1323,7 +1342,7 @@ namespace App6
                                                         string prefix = $"{DeviceInfo.ModelInfo?.SelectedComponent?.Name}.";
                                                         System.Threading.Tasks.Parallel.ForEach(jsonArray, jo =>
                                                         {
-                                                            System.Threading.Tasks.Parallel.ForEach((jo as JObject).Properties().ToList(), jp =>
+                                                            (jo as JObject).Properties().ToList().ForEach(jp =>
                                                             {
                                                                 if (jp.Name.StartsWith(prefix))
                                                                     jp.Replace(new JProperty(jp.Name.Substring(prefix.Length), jp.Value));
@@ -1451,7 +1470,7 @@ namespace App6
         protected MqttConnection MqttConnectionSetup()
         {
             MqttConnection mqttConnection = new MqttConnection(8883);
-            MqttConnection.OnConnected += (sender, e) =>
+            MqttConnection.OnConnected += onConnected = (sender, e) =>
             {
                 RunOnUiThread(() =>
                 {
@@ -1462,7 +1481,7 @@ namespace App6
                     Toast.MakeText(this, "Device is connected.", ToastLength.Short).Show();
                 });
             };
-            MqttConnection.OnDisconnected += (sender, e) =>
+            MqttConnection.OnDisconnected += onDisconnected = (sender, e) =>
             {
                 RunOnUiThread(() =>
                 {
@@ -1473,7 +1492,7 @@ namespace App6
                     Toast.MakeText(this, "Device is disconnected.", ToastLength.Short).Show();
                 });
             };
-            MqttConnection.OnMessageReceived += (sender, e) =>
+            MqttConnection.OnMessageReceived += onMessageReceived = (sender, e) =>
             {
                 RunOnUiThread(() =>
                 {
@@ -1493,7 +1512,7 @@ namespace App6
                     (expandableList.ExpandableListAdapter as ExpandableListAdapter)?.NotifyDataSetChanged();
                 });
             };
-            MqttConnection.OnPublishedReceived += (sender, e) =>
+            MqttConnection.OnPublishedReceived += onPublishedReceived = (sender, e) =>
             {
                 RunOnUiThread(() =>
                 {
@@ -1501,19 +1520,19 @@ namespace App6
                     Toast.MakeText(this, $"Message #{e.MessageId} {res}.", ToastLength.Short).Show();
                 });
             };
-            MqttConnection.OnSubscribedReceived += (sender, e) =>
+            MqttConnection.OnSubscribedReceived += onSubscribedReceived = (sender, e) =>
             {
                 RunOnUiThread(() => Toast.MakeText(this, $"Topics #{e.MessageId} subscribed.", ToastLength.Short).Show());
             };
-            MqttConnection.OnUnsubscribedReceived += (sender, e) =>
+            MqttConnection.OnUnsubscribedReceived += onUnsubscribedReceived = (sender, e) =>
             {
                 RunOnUiThread(() => Toast.MakeText(this, $"Unsubscribed #{e.MessageId}", ToastLength.Short).Show());
             };
-            MqttConnection.OnErrorAtSending += (sender, e) =>
+            MqttConnection.OnErrorAtSending += onErrorAtSending = (sender, e) =>
             {
                 RunOnUiThread(() => Toast.MakeText(this, e.InnerException?.Message ?? e.Message, ToastLength.Short).Show());
             };
-            MqttConnection.OnErrorAtCreateConnection += (sender, e) =>
+            MqttConnection.OnErrorAtCreateConnection += onErrorAtCreateConnection = (sender, e) =>
             {
                 RunOnUiThread(() => Toast.MakeText(this, e.InnerException?.Message ?? e.Message, ToastLength.Short).Show());
             };
