@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using App6;
 using App6.baza;
@@ -38,6 +39,30 @@ public class AppBuilderServiceFixture : IDisposable
     {
         service.Dispose();
         File.Delete(formFile);
+    }
+
+    // The pages answer the service on their own time: wait for what the user would see.
+    public static void WaitFor(Func<bool> done, string what)
+    {
+        for (var end = DateTime.Now.AddSeconds(15); !Try(done); Thread.Sleep(20))
+        {
+            if (DateTime.Now > end) throw new TimeoutException("waited for " + what);
+        }
+    }
+
+    static bool Try(Func<bool> done)
+    {
+        try { return done(); }
+        catch (InvalidOperationException) { return false; }
+    }
+
+    // With the service's host name unreachable for the call.
+    public static void Offline(Action action)
+    {
+        var prefix = _const.link_prefix;
+        _const.link_prefix = "https://app-builder.invalid/APP";
+        try { action(); }
+        finally { _const.link_prefix = prefix; }
     }
 }
 
@@ -83,12 +108,14 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
         FormsHost.Tap("Get APP by key");
         FormsHost.Type("Enter APP key", key);
         FormsHost.Tap("Get APP");
+        AppBuilderServiceFixture.WaitFor(() => FormsHost.Dialogs.Count > 0, "the answer to the key");
     }
 
     static void AddPrivateApp()
     {
         GetByKey(AppBuilderServiceFixture.Key);
         FormsHost.Answer("Ok");
+        AppBuilderServiceFixture.WaitFor(() => Screen.Contains("Label \"Skladiste\""), "the private app in the list");
     }
 
     [Fact]
@@ -109,8 +136,8 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
 
         Assert.Equal("APP added to your private apps!", FormsHost.Dialogs.Single().Message);
         FormsHost.Answer("Ok");
-        Assert.IsType<private_apps>(FormsHost.CurrentPage);
-        Assert.Contains("  Label \"Skladiste\"", Screen);
+        AppBuilderServiceFixture.WaitFor(() => FormsHost.CurrentPage is private_apps, "the private apps");
+        AppBuilderServiceFixture.WaitFor(() => Screen.Contains("  Label \"Skladiste\""), "the private app in the list");
         var row = Rows().Single(r => r.i_private == "1");
         Assert.Equal((AppBuilderServiceFixture.Key, "0", 1), (row.IDH, row.shortcut, row.storno));
     }
@@ -124,6 +151,12 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
         FormsHost.Answer("Ok");
         Assert.IsType<getPrivateApp>(FormsHost.CurrentPage);
         Assert.DoesNotContain(Rows(), r => r.i_private == "1");
+
+        AppBuilderServiceFixture.Offline(() => FormsHost.Tap("Get APP"));
+        AppBuilderServiceFixture.WaitFor(() => FormsHost.Dialogs.Count > 0, "the failed request");
+        Assert.Equal("Warning", FormsHost.Dialogs.Single().Title);
+        FormsHost.Answer("Ok");
+        Assert.IsType<getPrivateApp>(FormsHost.CurrentPage);
     }
 
     [Fact]
@@ -200,10 +233,10 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
         AddPrivateApp();
         SetName("Old");
         FormsHost.Refresh();
-        Assert.Contains("Label \"Old\"", Screen);
+        AppBuilderServiceFixture.WaitFor(() => Screen.Contains("Label \"Old\""), "the renamed app");
 
         FormsHost.Tap("UPDATE ALL");
-        Assert.Contains("Label \"Skladiste\"", Screen);
+        AppBuilderServiceFixture.WaitFor(() => Screen.Contains("Label \"Skladiste\""), "the updated private app");
         Assert.Equal("Skladiste", Rows().Single(r => r.i_private == "1").Projekt);
     }
 
@@ -215,9 +248,9 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
         FormsHost.Tap("My private apps");
 
         FormsHost.Refresh();
-        Assert.Contains(Rows(), r => r.Projekt == name && r.i_private == "0" && r.version == "1");
+        AppBuilderServiceFixture.WaitFor(() => Rows().Any(r => r.Projekt == name && r.i_private == "0" && r.version == "1"), "the public app");
+        AppBuilderServiceFixture.WaitFor(() => !Screen.Contains("(refreshing)"), "the end of the refresh");
         Assert.DoesNotContain(name, Screen);
-        Assert.DoesNotContain("(refreshing)", Screen);
     }
 
     [Fact]

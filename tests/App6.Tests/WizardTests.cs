@@ -40,6 +40,7 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
     // The one open alert's message, answered with its only button.
     static string Alert()
     {
+        AppBuilderServiceFixture.WaitFor(() => FormsHost.Dialogs.Count > 0, "an alert");
         var dialog = FormsHost.Dialogs.Single();
         FormsHost.Answer(dialog.Buttons.Single());
         return dialog.Message;
@@ -81,7 +82,24 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
     {
         FormsHost.Tap("Build project");
         FormsHost.Answer("Yes");
-        return Alert();
+        var message = Alert();
+        AppBuilderServiceFixture.WaitFor(() => !Screen.Contains("[Build project] (disabled)"), "the end of the build");
+        return message;
+    }
+
+    // The service can't be reached: the build warns, waits for the answer, then can be tried again.
+    static void BuildOffline()
+    {
+        AppBuilderServiceFixture.Offline(() =>
+        {
+            FormsHost.Tap("Build project");
+            FormsHost.Answer("Yes");
+            AppBuilderServiceFixture.WaitFor(() => FormsHost.Dialogs.Count > 0, "the failed post");
+        });
+        Assert.Equal("Warning", FormsHost.Dialogs.Single().Title);
+        Assert.Contains("Button [Build project] (disabled)\n", Screen);
+        FormsHost.Answer("Ok");
+        AppBuilderServiceFixture.WaitFor(() => Screen.Contains("Button [Build project]\n"), "the build button again");
     }
 
     static List<tblAllApps> Rows(string name)
@@ -95,7 +113,7 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
     // After "Project successfully created!": home is shown, the sync holds the service's app, and run shows its form.
     static string Built(string name, string description)
     {
-        Assert.IsType<home>(FormsHost.CurrentPage);
+        AppBuilderServiceFixture.WaitFor(() => FormsHost.CurrentPage is home, "home");
         var row = Rows(name).Single();
         Assert.Equal((description, "0", "1", 1), (row.description, row.i_private, row.version, row.storno));
         var page = new run();
@@ -157,6 +175,7 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
         Parameters(name, "One photo");
         PickImage("btnImg1", Picture(7));
         FormsHost.Type("editorImg1", "Sunset at sea");
+        BuildOffline();
 
         Assert.Equal("Project successfully created!", Build());
         Assert.Equal(
@@ -267,6 +286,7 @@ public class WizardTests : IClassFixture<AppBuilderServiceFixture>, IDisposable
         FormsHost.Type("Enter your password", "kriva");
         FormsHost.Tap("Next");
         Assert.Equal("Password is incorrect!", Build());
+        BuildOffline();
 
         Assert.Contains("== Build app wizard > 3 ==", Screen);
         Assert.Contains("Button [Build project]\n", Screen);

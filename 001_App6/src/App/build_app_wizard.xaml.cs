@@ -285,7 +285,7 @@ namespace App6
 
                     if (await DisplayAlert("Message", "Do you wan't to build project?", "Yes", "No"))
                     {
-                        funcSpremiWizardProjektAsync("tablica_unos", tbName.Text);
+                        await funcSpremiWizardProjektAsync("tablica_unos", tbName.Text);
                     }
                     btnBackTab3.IsEnabled = true;
                     btnProjSave.IsEnabled = true;
@@ -310,7 +310,7 @@ namespace App6
 
                     if (await DisplayAlert("Message", "Do you wan't to build project?", "Yes", "No"))
                     {
-                        funcSpremiWizardProjektAsync("unos_tablica", tbName.Text);
+                        await funcSpremiWizardProjektAsync("unos_tablica", tbName.Text);
                     }
                     btnBackTab3.IsEnabled = true;
                     btnProjSave.IsEnabled = true;
@@ -328,7 +328,7 @@ namespace App6
 
                 if (await DisplayAlert("Message", "Do you wan't to build project?", "Yes", "No"))
                 {
-                    funcSpremiWizardProjektAsyncImg("img_desc", tbName.Text);
+                    await funcSpremiWizardProjektAsyncImg("img_desc", tbName.Text);
                 }
                 btnBackTab3.IsEnabled = true;
                 btnProjSave.IsEnabled = true;
@@ -346,7 +346,7 @@ namespace App6
 
                 if (await DisplayAlert("Message", "Do you wan't to build project?", "Yes", "No"))
                 {
-                    funcSpremiWizardProjektAsyncImg2("img_link", tbName.Text);
+                    await funcSpremiWizardProjektAsyncImg2("img_link", tbName.Text);
                 }
                 btnBackTab3.IsEnabled = true;
                 btnProjSave.IsEnabled = true;
@@ -364,7 +364,7 @@ namespace App6
 
                 if (await DisplayAlert("Message", "Do you wan't to build project?", "Yes", "No"))
                 {
-                    funcSpremiWizardProjektAsyncImg3("img_link", tbName.Text);
+                    await funcSpremiWizardProjektAsyncImg3("img_link", tbName.Text);
                 }
                 btnBackTab3.IsEnabled = true;
                 btnProjSave.IsEnabled = true;

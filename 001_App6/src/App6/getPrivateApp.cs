@@ -1,5 +1,5 @@
 using System;
-using System.Threading.Tasks;
+using System.Net.Http;
 using Xamarin.Forms;
 using App6.func;
 
@@ -22,7 +22,15 @@ namespace App6
         {
             int broj = 0;
             string url = _const.link_prefix + "/private?key=" + Uri.EscapeDataString(tbKey.Text ?? "");
-            Task.Run(async () => { broj = await sinc.dohvatiAsync(url); }).Wait();
+            try
+            {
+                broj = await sinc.dohvatiAsync(url);
+            }
+            catch (HttpRequestException ex)
+            {
+                await DisplayAlert("Warning", ex.Message, "Ok");
+                return;
+            }
 
             if (broj == 0)
             {

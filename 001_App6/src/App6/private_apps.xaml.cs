@@ -13,12 +13,12 @@ namespace App6
 
         Monkey selectedItem;
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             if (bRefreshOnAppering)
             {
                 sinc _sinc = new sinc();
-                System.Threading.Tasks.Task.Run(async () => { await _sinc.sincAllAppsAsync(""); }).Wait();
+                await _sinc.sincAllAppsAsync("");
 
                 listApps.IsRefreshing = true;
                 (this.BindingContext as MainListView)?.LoadData();
@@ -90,7 +90,7 @@ namespace App6
             listApps.RefreshCommand = new Xamarin.Forms.Command(async () =>
             {
                 sinc _sinc = new sinc();
-                System.Threading.Tasks.Task.Run(async () => { await _sinc.sincAllAppsAsync(""); }).Wait();
+                await _sinc.sincAllAppsAsync("");
 
                 listApps.IsRefreshing = true;
                 (this.BindingContext as MainListView)?.LoadData();
@@ -117,7 +117,7 @@ namespace App6
 
             string ws = data.sPopiPrivateApp;
             sinc _sinc = new sinc();
-            System.Threading.Tasks.Task.Run(async () => { await _sinc.sincAllAppsAsync(ws); }).Wait();
+            await _sinc.sincAllAppsAsync(ws);
 
             listApps.IsRefreshing = true;
             data?.LoadData();

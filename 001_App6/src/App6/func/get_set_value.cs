@@ -121,7 +121,7 @@ namespace App6.func
                     }
                     else if (child is App6.controls.MyPicker)
                     {
-                        res = ((App6.controls.MyPicker)child).SelectedItem.ToString();
+                        res = ((App6.controls.MyPicker)child).SelectedItem?.ToString();
                     }
 
                 }

@@ -652,10 +652,7 @@ namespace App6
                 sxml = sxml + sDiv + sListInfo + sOnLoad + sVariablesInfo + "</form>";
                 if (sxml != "")
                 {
-                    Task.Run(async () =>
-                    {
-                        await AjaxPostProjekt(sNazivApp_, sxml, sDBQuery, sDBStructure);
-                    }).Wait();
+                    await AjaxPostProjekt(sNazivApp_, sxml, sDBQuery, sDBStructure);
                     if (sBuildProjMsg == "user-")
                     {
                         DisplayAlert("Warning", "Username does not exists!", "Ok");
@@ -668,10 +665,7 @@ namespace App6
                     {
                         DisplayAlert("Message", "Project successfully created!", "Ok");
                         sinc sinc_ = new sinc();
-                        Task.Run(async () =>
-                        {
-                            await sinc_.sincAllAppsAsync("");
-                        }).Wait();
+                        await sinc_.sincAllAppsAsync("");
                         home myapp = new home();
                         await Navigation.PushAsync(myapp);
                     }
@@ -714,10 +708,7 @@ namespace App6
         {
             if (sxml != "")
             {
-                Task.Run(async () =>
-                {
-                    await AjaxPostProjekt(sNazivApp_, sxml, "", "");
-                }).Wait();
+                await AjaxPostProjekt(sNazivApp_, sxml, "", "");
                 if (sBuildProjMsg == "user-")
                 {
                     DisplayAlert("Warning", "Username does not exists!", "Ok");
@@ -730,10 +721,7 @@ namespace App6
                 {
                     DisplayAlert("Message", "Project successfully created!", "Ok");
                     sinc sinc_ = new sinc();
-                    Task.Run(async () =>
-                    {
-                        await sinc_.sincAllAppsAsync("");
-                    }).Wait();
+                    await sinc_.sincAllAppsAsync("");
                     home myapp = new home();
                     await Navigation.PushAsync(myapp);
                 }
@@ -816,8 +804,16 @@ namespace App6
             }
             using (HttpClient client = new HttpClient())
             {
-                HttpResponseMessage response = await client.PostAsync(func._const.link_prefix + "/wizard", new FormUrlEncodedContent(polja));
-                sBuildProjMsg = await response.Content.ReadAsStringAsync();
+                try
+                {
+                    HttpResponseMessage response = await client.PostAsync(func._const.link_prefix + "/wizard", new FormUrlEncodedContent(polja));
+                    sBuildProjMsg = await response.Content.ReadAsStringAsync();
+                }
+                catch (HttpRequestException ex)
+                {
+                    sBuildProjMsg = "";
+                    await DisplayAlert("Warning", ex.Message, "Ok");
+                }
             }
         }
     }
