@@ -233,7 +233,7 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
         AddPrivateApp();
         SetName("Old");
         FormsHost.Refresh();
-        AppBuilderServiceFixture.WaitFor(() => Screen.Contains("Label \"Old\""), "the renamed app");
+        Assert.Contains("Label \"Old\"", Screen);
 
         FormsHost.Tap("UPDATE ALL");
         AppBuilderServiceFixture.WaitFor(() => Screen.Contains("Label \"Skladiste\""), "the updated private app");
@@ -248,9 +248,9 @@ public class AppBuilderTests : IClassFixture<AppBuilderServiceFixture>, IDisposa
         FormsHost.Tap("My private apps");
 
         FormsHost.Refresh();
-        AppBuilderServiceFixture.WaitFor(() => Rows().Any(r => r.Projekt == name && r.i_private == "0" && r.version == "1"), "the public app");
-        AppBuilderServiceFixture.WaitFor(() => !Screen.Contains("(refreshing)"), "the end of the refresh");
+        Assert.Contains(Rows(), r => r.Projekt == name && r.i_private == "0" && r.version == "1");
         Assert.DoesNotContain(name, Screen);
+        Assert.DoesNotContain("(refreshing)", Screen);
     }
 
     [Fact]

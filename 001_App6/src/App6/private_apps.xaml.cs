@@ -13,12 +13,12 @@ namespace App6
 
         Monkey selectedItem;
 
-        protected override async void OnAppearing()
+        protected override void OnAppearing()
         {
             if (bRefreshOnAppering)
             {
                 sinc _sinc = new sinc();
-                await _sinc.sincAllAppsAsync("");
+                System.Threading.Tasks.Task.Run(async () => { await _sinc.sincAllAppsAsync(""); }).Wait();
 
                 listApps.IsRefreshing = true;
                 (this.BindingContext as MainListView)?.LoadData();
@@ -90,7 +90,7 @@ namespace App6
             listApps.RefreshCommand = new Xamarin.Forms.Command(async () =>
             {
                 sinc _sinc = new sinc();
-                await _sinc.sincAllAppsAsync("");
+                System.Threading.Tasks.Task.Run(async () => { await _sinc.sincAllAppsAsync(""); }).Wait();
 
                 listApps.IsRefreshing = true;
                 (this.BindingContext as MainListView)?.LoadData();
