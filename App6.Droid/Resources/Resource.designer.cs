@@ -6,6 +6,7 @@ namespace App6.Droid
 {
 	
 	
+	/// <summary>Helper class that provides access to all compiled android application resources.</summary>
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.1.0.5")]
 	public partial class Resource
 	{
