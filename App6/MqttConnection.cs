@@ -48,7 +48,7 @@ namespace App6
                 Client.MqttMsgSubscribed += (sender, args) => { OnSubscribedReceived?.Invoke(sender, args); };
                 Client.MqttMsgUnsubscribed += (sender, args) => { OnUnsubscribedReceived?.Invoke(sender, args); };
 
-                byte conCode = Client.Connect(clientId, username, password, false, 1, true, String.Format(willTopicFormat, clientId), willMessage, false, 300);
+                byte conCode = Client.Connect(clientId, username, password, false, MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, true, String.Format(willTopicFormat, clientId), willMessage, false, 300);
 
                 string[] _topics = new string[] { String.Format(topicMessages, clientId) };
                 ushort subCode = Client.Subscribe(_topics, new byte[] { MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE });
