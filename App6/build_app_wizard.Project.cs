@@ -31,8 +31,7 @@ namespace App6
                     DisplayAlert("Warning", "Only letters and numbers can be in the field name!", "Ok");
                     entry1.Focus();
                 }
-                int out_int;
-                if (int.TryParse(entry1.Text, out out_int))
+                if (int.TryParse(entry1.Text, out _))
                 {
                     DisplayAlert("Warning", "Field cannot be only numbers!", "Ok");
                     entry1.Focus();
@@ -50,8 +49,7 @@ namespace App6
                     DisplayAlert("Warning", "Only letters and numbers can be in the field name!", "Ok");
                     entry2.Focus();
                 }
-                int out_int;
-                if (int.TryParse(entry2.Text, out out_int))
+                if (int.TryParse(entry2.Text, out _))
                 {
                     DisplayAlert("Warning", "Field cannot be only numbers!", "Ok");
                     entry2.Focus();
@@ -69,8 +67,7 @@ namespace App6
                     DisplayAlert("Warning", "Only letters and numbers can be in the field name!", "Ok");
                     entry3.Focus();
                 }
-                int out_int;
-                if (int.TryParse(entry3.Text, out out_int))
+                if (int.TryParse(entry3.Text, out _))
                 {
                     DisplayAlert("Warning", "Field cannot be only numbers!", "Ok");
                     entry3.Focus();
@@ -88,8 +85,7 @@ namespace App6
                     DisplayAlert("Warning", "Only letters and numbers can be in the field name!", "Ok");
                     entry4.Focus();
                 }
-                int out_int;
-                if (int.TryParse(entry4.Text, out out_int))
+                if (int.TryParse(entry4.Text, out _))
                 {
                     DisplayAlert("Warning", "Field cannot be only numbers!", "Ok");
                     entry4.Focus();
@@ -107,8 +103,7 @@ namespace App6
                     DisplayAlert("Warning", "Only letters and numbers can be in the field name!", "Ok");
                     entry5.Focus();
                 }
-                int out_int;
-                if (int.TryParse(entry5.Text, out out_int))
+                if (int.TryParse(entry5.Text, out _))
                 {
                     DisplayAlert("Warning", "Field cannot be only numbers!", "Ok");
                     entry5.Focus();
