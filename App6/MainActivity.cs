@@ -579,19 +579,19 @@ namespace App6
                     // show context menu for etJSON field and only if clickable
                     this.MenuInflater.Inflate(Resource.Menu.context_menu_only, menu);   //e.g. etJSON
                     var telemetryD2CEdit = menu?.FindItem(Resource.Id.telemetryD2CEdit);
-                    telemetryD2CEdit.SetActionView(v as View);
-                    telemetryD2CEdit.SetChecked((bool)(v as View).Tag);
+                    telemetryD2CEdit.SetActionView(v);
+                    telemetryD2CEdit.SetChecked((bool)v.Tag);
 
                     var topic = FindViewById<TextView>(Resource.Id.etTopic);
                     var commandSuccess = menu?.FindItem(Resource.Id.commandSuccess);
                     commandSuccess.SetVisible(topic?.Text?.StartsWith("$iothub/methods/res/200/") ?? false);
-                    commandSuccess.SetActionView(v as View);
+                    commandSuccess.SetActionView(v);
                     var commandFailure = menu?.FindItem(Resource.Id.commandFailure);
                     commandFailure.SetVisible(topic?.Text?.StartsWith("$iothub/methods/res/200/") ?? false);
-                    commandFailure.SetActionView(v as View);
+                    commandFailure.SetActionView(v);
                     var commandFix = menu?.FindItem(Resource.Id.commandFixValues);
                     commandFix.SetVisible(true);
-                    commandFix.SetActionView(v as View);
+                    commandFix.SetActionView(v);
                     commandFix.SetEnabled(editText.Text != null && editText.Text.IsJson() && editText.Text.IndexOf("\"$") > 0);
                 }
             }
@@ -672,7 +672,7 @@ namespace App6
                     return true;
 
                 case Resource.Id.menu_model_adddevicetemplate:
-                    SelectDeviceTemplateDialog(DeviceInfo.ModelInfo?.ModelId, ListOfModels, (EventHandler<DialogClickEventArgs>)((object s, DialogClickEventArgs a) =>
+                    SelectDeviceTemplateDialog(DeviceInfo.ModelInfo?.ModelId, ListOfModels, (object s, DialogClickEventArgs a) =>
                     {
                         var model = ListOfModels[a.Which];
                         if (model == "none")
@@ -686,7 +686,7 @@ namespace App6
                         {
                             GetDeviceTemplate(model);
                         }
-                    }));
+                    });
                     return true;
                 case Resource.Id.menu_model_all:
                     if (!string.IsNullOrEmpty(DeviceInfo.ModelInfo?.ModelId))
@@ -1161,7 +1161,7 @@ namespace App6
             var editView = new EditText(this);
             editView.SetSingleLine(true);
             editView.Text = textView.Text + " ";
-            var alert = InputDialog("Update Topic", editView, (senderAlert, args) =>
+            InputDialog("Update Topic", editView, (senderAlert, args) =>
               {
                   textView.Text = editView.Text.Trim();
                   HideKeyboard(editView);
@@ -1169,7 +1169,7 @@ namespace App6
         }
         private void UploadOrDownloadData(string deviceConnectionString, string filename, string data, bool isUpload = true)
         {
-            ThreadPool.QueueUserWorkItem(new WaitCallback((state) =>
+            ThreadPool.QueueUserWorkItem((state) =>
             {
                 try
                 {
@@ -1199,7 +1199,7 @@ namespace App6
                 {
                     RunOnUiThread(() => progressBar.Visibility = ViewStates.Invisible);
                 }
-            }));
+            });
         }
         private string QRScanner(string toptext = "QR Code Scan ")
         {
@@ -1285,7 +1285,7 @@ namespace App6
         }
         private void QueryTelemetryData2(string hostname, string apiToken, List<string> listOfTelemetryName)
         {
-            ThreadPool.QueueUserWorkItem(new WaitCallback(async (state) =>
+            ThreadPool.QueueUserWorkItem(async (state) =>
             {
                 string retVal = string.Empty;
                 var requestUri = $"https://{hostname}.azureiotcentral.com/api/deviceTemplates/?api-version=1.1-preview";
@@ -1309,18 +1309,18 @@ namespace App6
                             var listOfDevices = JsonConvert.DeserializeAnonymousType(await ServiceHelper.Query(requestUri, apiToken, querystring), new { results = new JArray() })?.results.Select(i => i["deviceId"]?.Value<string>()).Distinct().ToList();
                             if (listOfDevices != null && listOfDevices.Count > 0)
                             {
-                                RunOnUiThread(() => SelectDialog("Select device", listOfDevices.Take(100).ToArray(), (EventHandler<DialogClickEventArgs>)((object s, DialogClickEventArgs a) =>
+                                RunOnUiThread(() => SelectDialog("Select device", listOfDevices.Take(100).ToArray(), (object s, DialogClickEventArgs a) =>
                                 {
                                     resetEvent.Reset();
                                     string selectedDevice = listOfDevices[a.Which];
                                     List<string> listOfTimeWindows = new List<string>() { "PT5M", "PT15M", "PT30M", "PT1H", "PT2H", "PT6H", "PT12H", "PT24H" };
                                     RunOnUiThread(() =>
                                     {
-                                        SelectDialog("Select TimeWindow", listOfTimeWindows.ToArray(), (EventHandler<DialogClickEventArgs>)((object sTime, DialogClickEventArgs aTime) =>
+                                        SelectDialog("Select TimeWindow", listOfTimeWindows.ToArray(), (object sTime, DialogClickEventArgs aTime) =>
                                         {
-                                            ThreadPool.QueueUserWorkItem(new WaitCallback(async (stateQuery) =>
+                                            ThreadPool.QueueUserWorkItem(async (stateQuery) =>
                                             {
-                                                var text = null as string;
+                                                string text = null;
                                                 string telemetryData = string.Empty;
                                                 try
                                                 {
@@ -1372,10 +1372,10 @@ namespace App6
                                                         progressBar.Visibility = ViewStates.Invisible;
                                                     });
                                                 }
-                                            }));
-                                        }), null, null);
+                                            });
+                                        }, null, null);
                                     });
-                                }), null, "Cancel"));
+                                }, null, "Cancel"));
                             }
                             else
                             {
@@ -1423,11 +1423,11 @@ namespace App6
                         progressBar.Visibility = ViewStates.Invisible;
                     });
                 }
-            }));
+            });
         }
         private void QueryDeviceTemplate2(string apiToken)
         {
-            ThreadPool.QueueUserWorkItem(new WaitCallback(async (state) =>
+            ThreadPool.QueueUserWorkItem(async (state) =>
             {
                 var requestUri = string.Empty;
                 try
@@ -1465,7 +1465,7 @@ namespace App6
                 {
                     RunOnUiThread(() => progressBar.Visibility = ViewStates.Invisible);
                 }
-            }));
+            });
         }
         protected MqttConnection MqttConnectionSetup()
         {
@@ -1540,7 +1540,7 @@ namespace App6
         }
         private void GetIoTConnection(string text)
         {
-            ThreadPool.QueueUserWorkItem(new WaitCallback((state) =>
+            ThreadPool.QueueUserWorkItem((state) =>
             {
                 try
                 {
@@ -1555,7 +1555,7 @@ namespace App6
                         DeviceInfo.Id = null;
                         fab.Visibility = ViewStates.Invisible;
                         progressBar.Visibility = ViewStates.Visible;
-                        ThreadPool.QueueUserWorkItem(new WaitCallback((stateConnect) =>
+                        ThreadPool.QueueUserWorkItem((stateConnect) =>
                        {
                            string modelIdDT = null;
                            try
@@ -1638,19 +1638,19 @@ namespace App6
                                    progressBar.Visibility = ViewStates.Invisible;
                                });
                            }
-                       }));
+                       });
                     }, "OK", (senderAlert, args) => { DeviceInfo.ConnectionScan = string.Empty; }));
                 }
                 catch (Exception ex)
                 {
                     RunOnUiThread(() => Toast.MakeText(this, ex.InnerException?.Message ?? ex.Message, ToastLength.Long).Show());
                 }
-            }));
+            });
         }
 
         private void GetDeviceTemplate(string modelId, string componentName = null)
         {
-            ThreadPool.QueueUserWorkItem(new WaitCallback((state) =>
+            ThreadPool.QueueUserWorkItem((state) =>
             {
                 RunOnUiThread(() =>
                 {
@@ -1684,7 +1684,7 @@ namespace App6
                         if (!string.IsNullOrEmpty(components))
                         {
                             var componentList = components.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                            SelectDialog("Select component", componentList, (EventHandler<DialogClickEventArgs>)((object s, DialogClickEventArgs a) =>
+                            SelectDialog("Select component", componentList, (object s, DialogClickEventArgs a) =>
                             {
                                 List<string> val = null;
                                 subscribers.Clear();
@@ -1708,7 +1708,7 @@ namespace App6
                                     UpdateState(ModelState.Assigned);
                                     log.Text = $"[{DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss.fff")}] {selectedComponentName}:\n{DeviceInfo.ModelInfo?.SelectedComponent.Telemetry}\n\n" + log.Text;
                                 }
-                            }), (EventHandler<DialogClickEventArgs>)((object s, DialogClickEventArgs a) =>
+                            }, (object s, DialogClickEventArgs a) =>
                             {
                                 subscribers.Clear();
                                 subscribers.InitTwin();
@@ -1717,7 +1717,7 @@ namespace App6
                                     AddCommandsToSubscriberModel(key, commands);
                                 UpdateState(ModelState.Assigned);
                                 log.Text = $"[{DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss.fff")}] default:\n{DeviceInfo.ModelInfo?.SelectedComponent.Telemetry}\n\n" + log.Text;
-                            }), "Default");
+                            }, "Default");
                         }
                         else
                         {
@@ -1751,7 +1751,7 @@ namespace App6
                         UpdateState(ModelState.Assigned);
                     });
                 }
-            }));
+            });
         }
         private void AddCommandsToSubscriberModel(string name, NameValueCollection commands)
         {

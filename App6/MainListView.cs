@@ -37,7 +37,7 @@ namespace App6
 
 			for (int z = 0; z < lstZapisi.Count; z++)
 			{
-				baza.tblAllApps row = (baza.tblAllApps)lstZapisi[z];
+				baza.tblAllApps row = lstZapisi[z];
 
 				sPopiPrivateApp += row.IDH.ToString() + ",";
 
@@ -67,7 +67,7 @@ namespace App6
 					IDH = row.IDH.ToString(),
 					ImageUrl = ImageSource.FromStream(() => new MemoryStream(Base64Stream)),
 					IsVisible = false,
-					detailImage = (ImageSource)"dolje.png",
+					detailImage = "dolje.png",
 					shortColor = boja
 				});
 			}
@@ -81,11 +81,11 @@ namespace App6
 
 				if (product.IsVisible  == true)
 				{
-					product.detailImage = (ImageSource)"gore.png";
+					product.detailImage = "gore.png";
 				}
 				else
 				{
-					product.detailImage = (ImageSource)"dolje.png";
+					product.detailImage = "dolje.png";
 				}
 				UpDateProducts(product);
 			}
@@ -96,11 +96,11 @@ namespace App6
 					_oldProduct.IsVisible = false;
 					if (_oldProduct.IsVisible == true)
 					{
-						_oldProduct.detailImage = (ImageSource)"gore.png";
+						_oldProduct.detailImage = "gore.png";
 					}
 					else
 					{
-						_oldProduct.detailImage = (ImageSource)"dolje.png";
+						_oldProduct.detailImage = "dolje.png";
 					}
 					UpDateProducts(_oldProduct);
 				}
@@ -109,11 +109,11 @@ namespace App6
 
 				if (product.IsVisible == true)
 				{
-					product.detailImage = (ImageSource)"gore.png";
+					product.detailImage = "gore.png";
 				}
 				else
 				{
-					product.detailImage = (ImageSource)"dolje.png";
+					product.detailImage = "dolje.png";
 				}
 				UpDateProducts(product);
 

@@ -89,7 +89,7 @@ namespace App6
 
         public SubscriberType ForwardMessage(string jsontext)
         {
-            var obj = JsonConvert.DeserializeAnonymousType(jsontext, new { timestamp = "", topic = "", message = new byte[0], dupFlag = false, qosLevel = (int)0, retain = false },
+            var obj = JsonConvert.DeserializeAnonymousType(jsontext, new { timestamp = "", topic = "", message = new byte[0], dupFlag = false, qosLevel = 0, retain = false },
                 new JsonSerializerSettings
                 {
                     DateParseHandling = DateParseHandling.DateTime,
